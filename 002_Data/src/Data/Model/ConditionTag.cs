@@ -1,0 +1,8 @@
+namespace JalbeLia.Data.Model
+{
+    public enum ConditionTag
+    {
+        AND,
+        OR
+    }
+}

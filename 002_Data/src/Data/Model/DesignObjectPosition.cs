@@ -1,0 +1,11 @@
+namespace JalbeLia.Data.Model
+{
+    public enum DesignObjectPosition
+    {
+        Left,
+        Top,
+        Right,
+        Bottom,
+        Middle
+    }
+}

@@ -1,0 +1,9 @@
+namespace JalbeLia.Data.Model
+{
+    public enum FreeTextAnswerTag
+    {
+        Filled,
+        InvalidExpression,
+        NotFilled
+    }
+}

@@ -1,0 +1,11 @@
+namespace JalbeLia.Data.Model
+{
+    public enum LegendTypes
+    {
+        Letter,
+        Digit,
+        Color,
+        Image,
+        LegendTypeNotFound
+    }
+}

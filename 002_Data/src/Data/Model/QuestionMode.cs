@@ -1,0 +1,12 @@
+namespace JalbeLia.Data.Model
+{
+    public enum QuestionMode
+    {
+        ShowBoxAndText,
+        ShowImage,
+        ShowImageAndText,
+        ShowBoxAndImageAndText,
+        ShowBoxAndImage,
+        ShowBox
+    }
+}

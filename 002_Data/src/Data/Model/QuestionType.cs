@@ -1,0 +1,17 @@
+namespace JalbeLia.Data.Model
+{
+    public enum QuestionType
+    {
+        SingleChoice,
+        MultiChoice,
+        Dropdown,
+        Freetext,
+        VAS,
+        Image,
+        Comment,
+        Slider,
+        SingleChoiceMatrix,
+        MultiChoiceMatrix,
+        QuestionTypeNotFound
+    }
+}
