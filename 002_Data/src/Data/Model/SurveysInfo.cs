@@ -104,6 +104,7 @@ namespace JalbeLia.Data.Model
             SurveysInfoList.AddRange(dbList);
             //Sort surveys info list
             SortSurveysList();
+            _mOrginalSurveysInfoList = SurveysInfoList; //Keep the surveys only on the device in search too
         }
 
         public static string DeleteCurrentSurvey()
