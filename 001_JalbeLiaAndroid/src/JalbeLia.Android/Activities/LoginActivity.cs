@@ -128,7 +128,7 @@ public class LoginActivity : AndroidX.AppCompat.App.AppCompatActivity
 	private async void CheckAppUpdate()
 	{
 		var checkResult = await ApiFunctions.IsApiReachable();
-		if (checkResult != ApiFunctions.ApiResultsType.Success) return;
+		if (checkResult != ApiFunctions.ApiResultsType.Ok) return;
 		var getVersionNameResult = await ApiFunctions.GetVersionName(ApiFunctions.OperatingSystem.Android, CultureInfo.CurrentUICulture.Name.Contains("sv") ? ApiFunctions.Language.Swedish : ApiFunctions.Language.English);
 		if (getVersionNameResult == ApiFunctions.ApiResultsType.Failed)
 		{
@@ -211,7 +211,7 @@ public class LoginActivity : AndroidX.AppCompat.App.AppCompatActivity
 				var isApiReachableResult= await ApiFunctions.IsApiReachable();
 				switch (isApiReachableResult)
 				{
-					case ApiFunctions.ApiResultsType.Success:
+					case ApiFunctions.ApiResultsType.Ok:
 					{
 						var userAuthenticationResult = await ApiFunctions.UserAuthentication(_mEditTextUsernameLoginActivity.Text,_mEditTextPasswordLoginActivity.Text);
 						switch (userAuthenticationResult)
@@ -241,11 +241,11 @@ public class LoginActivity : AndroidX.AppCompat.App.AppCompatActivity
 
 						break;
 					}
-					case ApiFunctions.ApiResultsType.NoSuccessCode:
+					case ApiFunctions.ApiResultsType.CanNotReachApi:
 						ShowSnackbar(JalbeLiaResources.GetStringResource("canNotReachApi"));
 						JalbeLiaLogFile.SaveToJalbeLiaLogFile($"Can not reach API login activity");
 						break;
-					case ApiFunctions.ApiResultsType.NoHttpConnection:
+					case ApiFunctions.ApiResultsType.NoInternetConnection:
 						ShowSnackbar(JalbeLiaResources.GetStringResource("noInternetConnection"));
 						JalbeLiaLogFile.SaveToJalbeLiaLogFile($"There is no Internet connection login activity");
 						break;

@@ -167,7 +167,7 @@ namespace JalbeLia.Droid.Activities
         private string GetLastDownloadDate()
         {
             var result = Publications.GetLastDownloadDate();
-            var dbSurveyNullObject = DbFunctions.DbResultTypes.SurveyDbSurveyObjectNull.ToString();
+            var dbSurveyNullObject = DbFunctions.DbResultTypes.GetObjectFailed.ToString();
 
             if (result.Equals(dbSurveyNullObject))
             {
@@ -257,7 +257,7 @@ namespace JalbeLia.Droid.Activities
 
             switch (jHostFirstCheckResult)
             {
-                case ApiFunctions.ApiResultsType.HostAllCheckOk:
+                case ApiFunctions.ApiResultsType.Ok:
                     {
                         var surveyPublicId = SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].PublicId;
 
@@ -297,7 +297,7 @@ namespace JalbeLia.Droid.Activities
 
                                         List<KeyValuePair<string, string>> imagesUrlsIds = survey?.GetImagesUrlIdsList(PathsResources.CurrentSurveyImagesPath, true) ?? new List<KeyValuePair<string, string>>();
 
-                                        var insertOrUpdateSurveyResult = DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.DbSurveyType, new DbSurvey(survey!));
+                                        var insertOrUpdateSurveyResult = DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.Survey, new DbSurvey(survey!));
 
                                         if (insertOrUpdateSurveyResult == "Ok")
                                         {
@@ -306,7 +306,7 @@ namespace JalbeLia.Droid.Activities
                                             {
                                                 for (var i = 0; i < imagesUrlsIds.Count; i++)
                                                 {
-                                                    if (imagesUrlsIds[i].Key != ApiFunctions.ApiResultsType.UnsuccessfulResponseObjectNull.ToString())
+                                                    if (imagesUrlsIds[i].Key != ApiFunctions.ApiResultsType.IgnoreImage.ToString())
                                                     {
                                                         var getImageBytes = await ApiFunctions.GetImageBytes(imagesUrlsIds[i].Key);
                                                         var bitmap = await BitmapFactory.DecodeByteArrayAsync(getImageBytes, 0, getImageBytes.Length);
@@ -328,7 +328,7 @@ namespace JalbeLia.Droid.Activities
 
                                             SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status = (int)JalbeLiaResources.SurveyInfoStatus.Downloaded;
 
-                                            var insertOrUpdateResult = DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.DbSurveyInfoType, SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex]);
+                                            var insertOrUpdateResult = DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.SurveyInfo, SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex]);
 
                                             if (insertOrUpdateResult == "Ok")
                                             {
@@ -384,11 +384,11 @@ namespace JalbeLia.Droid.Activities
                         Publications.DbSurveyInstance = null;
                     }
                     break;
-                case ApiFunctions.ApiResultsType.HostBothCheckFailed:
+                case ApiFunctions.ApiResultsType.CanNotReachApi:
                     ShowSnackbar(JalbeLiaResources.GetStringResource("canNotReachApi"));
                     JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Can not reach API publications activity");
                     break;
-                case ApiFunctions.ApiResultsType.HostNoConnection:
+                case ApiFunctions.ApiResultsType.NoInternetConnection:
                     ShowSnackbar(JalbeLiaResources.GetStringResource("noInternetConnection"));
                     JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("There is no Internet connection publications activity");
                     break;
@@ -407,7 +407,7 @@ namespace JalbeLia.Droid.Activities
         private void CreatePublicationCompleted(object? sender, CreatePublicationEvent e)
         {
             var dbPublication = new DbPublication(e.PublicationName!);
-            var insertOrUpdateResult = DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.DbPublicationType, dbPublication);
+            var insertOrUpdateResult = DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.Publication, dbPublication);
 
             if (insertOrUpdateResult == "Ok")
             {
@@ -457,7 +457,7 @@ namespace JalbeLia.Droid.Activities
 
                 switch (isApiReachableResult)
                 {
-                    case ApiFunctions.ApiResultsType.HostAllCheckOk:
+                    case ApiFunctions.ApiResultsType.Ok:
                         if (_mSearchView != null! && _mPublicationsActivityRecycleViewAdapter != null!)
                         {
                             _mSearchView.SetQuery("", true);
@@ -488,17 +488,17 @@ namespace JalbeLia.Droid.Activities
                         }
 
                         break;
-                    case ApiFunctions.ApiResultsType.HostBothCheckFailed:
+                    case ApiFunctions.ApiResultsType.CanNotReachApi:
                         ShowSnackbar(JalbeLiaResources.GetStringResource("canNotReachApi"));
                         JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Can not reach API publications activity");
                         break;
-                    case ApiFunctions.ApiResultsType.HostNoConnection:
+                    case ApiFunctions.ApiResultsType.NoInternetConnection:
                         ShowSnackbar(JalbeLiaResources.GetStringResource("noInternetConnection"));
                         JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("There is no Internet connection publications activity");
                         break;
                 }
 
-                if (isApiReachableResult != ApiFunctions.ApiResultsType.HostAllCheckOk)
+                if (isApiReachableResult != ApiFunctions.ApiResultsType.Ok)
                 {
                     //Try To Load From Db
                     if (Publications.PublicationsList == null!)
@@ -539,7 +539,7 @@ namespace JalbeLia.Droid.Activities
                 return;
 
             IndexResources.PublicationIndex = position;
-            var publication = new Publication(_mPublicationsActivityRecycleViewAdapter);
+            var publication = new Dialogs.Publication(_mPublicationsActivityRecycleViewAdapter);
             publication.Show(SupportFragmentManager, publication.Tag);
         }
 

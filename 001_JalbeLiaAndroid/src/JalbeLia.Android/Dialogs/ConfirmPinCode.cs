@@ -16,7 +16,6 @@ using JalbeLia.Android;
 using JalbeLia.Data.API;
 using JalbeLia.Data.Classes;
 using JalbeLia.Data.Model;
-using JalbeLia.Data.Model.Abstract;
 using JalbeLia.Droid.Activities;
 using JalbeLia.Droid.JalbeLiaLogFile;
 using Object = Java.Lang.Object;

@@ -18,11 +18,11 @@ namespace JalbeLia.Droid.Dialogs
         private Button _mButtonCreatePublicationCreatePublication;
         private Button _mButtonCancelCreatePublicationCreatePublication;
                 
-        private Android.Views.View _mView;
+        private global::Android.Views.View _mView;
 
         public event EventHandler<CreatePublicationEvent> CreatePublicationEventHandler;
 
-        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Bundle savedInstanceState)
+        public override global::Android.Views.View OnCreateView(global::Android.Views.LayoutInflater inflater, global::Android.Views.ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
             _mView = inflater.Inflate(Resource.Layout.CreatePublication, container, false);
@@ -56,7 +56,7 @@ namespace JalbeLia.Droid.Dialogs
             mDialog.Window?.RequestFeature(WindowFeatures.NoTitle);
             if (mDialog.Window is { } dialogWindow)
             {
-                dialogWindow.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
+                dialogWindow.SetBackgroundDrawable(new ColorDrawable(global::Android.Graphics.Color.Transparent));
             }
 
             return mDialog;

@@ -129,7 +129,7 @@ namespace JalbeLia.Droid.Dialogs
                 var isApiReachableResult = await ApiFunctions.IsApiReachable();
                 switch (isApiReachableResult)
                 {
-                    case ApiFunctions.ApiResultsType.ApiReachable:
+                    case ApiFunctions.ApiResultsType.Ok:
                         var getStyleSheetHeaderResult = await ApiFunctions.GetStyleSheetHeader();
                         if (getStyleSheetHeaderResult == "Ok")
                         {
@@ -173,7 +173,7 @@ namespace JalbeLia.Droid.Dialogs
                         break;
                 }
 
-                if (isApiReachableResult != ApiFunctions.ApiResultsType.ApiReachable)
+                if (isApiReachableResult != ApiFunctions.ApiResultsType.Ok)
                 {
                     _mView!.Context!.StartActivity(typeof(Activities.SurveyActivity));
                     Dismiss();
@@ -198,7 +198,7 @@ namespace JalbeLia.Droid.Dialogs
             var isApiReachableResult = await ApiFunctions.IsApiReachable();
             switch (isApiReachableResult)
             {
-                case ApiFunctions.ApiResultsType.ApiReachable:
+                case ApiFunctions.ApiResultsType.Ok:
                     var getSurveyPublicationStatusResult = await ApiFunctions.GetSurveyPublicationStatus();
                     if (getSurveyPublicationStatusResult == null)
                     {
@@ -247,7 +247,7 @@ namespace JalbeLia.Droid.Dialogs
             if (Publications.PublicationsList[IndexResources.PublicationIndex].Status)
             {
                 var deleteSurveyDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Publication, Publications.PublicationsList[IndexResources.PublicationIndex]); // We want to delete the saved publication
-                if (deleteSurveyDbResult != DbFunctions.DbResultTypes.NoErrors.ToString())
+                if (deleteSurveyDbResult != DbFunctions.DbResultTypes.DeleteSuccessful.ToString())
                 {
                     ShowToast(deleteSurveyDbResult);
                     JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Error while deleting saved publication after uploading its answer publication dialog error= " + deleteSurveyDbResult);
@@ -268,7 +268,7 @@ namespace JalbeLia.Droid.Dialogs
             {
                 case "Ok":
                     deleteSurveyDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Publication, Publications.PublicationsList[IndexResources.PublicationIndex]); // Because a represent a local survey with local publication which submitted successfully we delete its publication
-                    if (deleteSurveyDbResult == DbFunctions.DbResultTypes.NoErrors.ToString())
+                    if (deleteSurveyDbResult == DbFunctions.DbResultTypes.DeleteSuccessful.ToString())
                     {
                         ShowToast(JalbeLiaResources.GetStringResource("deleteSurveyPublicationSuccessful"));
                         return ApiFunctions.ApiResultsType.Ok.ToString();
@@ -290,14 +290,14 @@ namespace JalbeLia.Droid.Dialogs
                 return DbFunctions.DbResultTypes.DeleteUnsuccessful.ToString();
             }
             
-            if (deleteSurveyDbResult == DbFunctions.DbResultTypes.MultipleTypeObjectsFound.ToString())
+            if (deleteSurveyDbResult == DbFunctions.DbResultTypes.ItemDeletedFromManyRecords.ToString())
             {
                 ShowToast(JalbeLiaResources.GetStringResource("publicationObjectDeletedfromManyRecords"));
                 JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("The publication object has been removed from many records in the DB! publication dialog - UploadLocalPublication");
                 return ApiFunctions.ApiResultsType.Ok.ToString();
             }
             
-            if (deleteSurveyDbResult == DbFunctions.DbResultTypes.NoTypeObjectFound.ToString())
+            if (deleteSurveyDbResult == DbFunctions.DbResultTypes.ItemNotFoundToDelete.ToString())
             {
                 ShowToast(JalbeLiaResources.GetStringResource("publicationObjectNotFoundToDelete"));
                 JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("There is no publication object in the DB to delete! publication dialog - UploadLocalPublication");
@@ -357,17 +357,17 @@ namespace JalbeLia.Droid.Dialogs
                         for (var j = 0; j < respondentObject1.Count; j++)
                         {
                             string deleteAnswersSheetDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Respondent, respondentObject1[j]); // We want to delete a sent answers sheet
-                            if (deleteAnswersSheetDbResult != DbFunctions.DbResultTypes.NoErrors.ToString())
+                            if (deleteAnswersSheetDbResult != DbFunctions.DbResultTypes.DeleteSuccessful.ToString())
                             {
                                 if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.DeleteUnsuccessful.ToString())
                                     upDeleteNrCounter++;
                                 else
                                 {
-                                    if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.MultipleTypeObjectsFound.ToString())
+                                    if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.ItemDeletedFromManyRecords.ToString())
                                         upMultipleDeleteNrCounter++;
                                     else
                                     {
-                                        if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.NoTypeObjectFound.ToString())
+                                        if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.ItemNotFoundToDelete.ToString())
                                             upNotFoundNrCounter++;
                                         else
                                         {
@@ -394,17 +394,17 @@ namespace JalbeLia.Droid.Dialogs
                         {
                             var deleteAnswersSheetDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Respondent,
                                 localAnswers.CreateDbRespondentObject(UploadSurveyAnswersResult.GetUploadSurveyAnswersResultInstance().Saved[r])); // We want to delete a successful uploaded respondent object
-                            if (deleteAnswersSheetDbResult != DbFunctions.DbResultTypes.NoErrors.ToString())
+                            if (deleteAnswersSheetDbResult != DbFunctions.DbResultTypes.DeleteSuccessful.ToString())
                             {
                                 if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.DeleteUnsuccessful.ToString())
                                     upDeleteNrCounter++;
                                 else
                                 {
-                                    if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.MultipleTypeObjectsFound.ToString())
+                                    if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.ItemDeletedFromManyRecords.ToString())
                                         upMultipleDeleteNrCounter++;
                                     else
                                     {
-                                        if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.NoTypeObjectFound
+                                        if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.ItemNotFoundToDelete
                                                 .ToString())
                                             upNotFoundNrCounter++;
                                         else

@@ -151,7 +151,7 @@ namespace JalbeLia.Droid.Activities
             try
             {
                 _mDbSurvey = new DbSurvey(
-                    DbFunctions.Get(DbFunctions.DbTypes.DbSurvey,
+                    DbFunctions.Get(DbFunctions.DbTypes.Survey,
                         SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].ToBeKey) as DbSurvey, true);
             }
             catch
@@ -474,7 +474,7 @@ namespace JalbeLia.Droid.Activities
                                     if (questionParentLinearLayout.GetChildAt(
                                             questionParentLinearLayout.ChildCount - 1) is EditText dropDownFreeText)
                                     {
-                                        if (dropDownFreeText.Tag != null && dropDownFreeText.Tag.Equals(true))
+                                        if (dropDownFreeText.Tag != null && dropDownFreeText.Tag.Equals(true) && !string.IsNullOrWhiteSpace(dropDownFreeText.Text))
                                         {
                                             answers.Add(new Answer(dropDownFreeText.Id, dropDownFreeText.Text));
                                         }
@@ -484,7 +484,7 @@ namespace JalbeLia.Droid.Activities
 
                             break;
                         case QuestionTags.QuestionDropdownMatrix:
-                            questionTypeText = QuestionType.DropdownMatrix.ToString();
+                            questionTypeText = QuestionType.VAS.ToString();
                             var index = 0;
                             if (questionParentLinearLayout?.GetChildAt(0)?.GetType() == typeof(TextView))
                             {
@@ -514,7 +514,7 @@ namespace JalbeLia.Droid.Activities
                             break;
                         case QuestionTags.SingleChoiceMatrix:
                         {
-                            questionTypeText = QuestionType.SingleChoiceMatrix.ToString();
+                            questionTypeText = QuestionType.Freetext.ToString();
                             TableLayout singleChoiceMatrixQuestionTableLayout = null;
                             for (var j = 0; j < questionParentLinearLayout.ChildCount; j++)
                             {
@@ -553,7 +553,7 @@ namespace JalbeLia.Droid.Activities
                         }
                             break;
                         case QuestionTags.QuestionMatrixMultiChoice:
-                            questionTypeText = QuestionType.SingleChoiceMatrix.ToString();
+                            questionTypeText = QuestionType.Slider.ToString();
                             if (horizontalScrollView.Tag.Equals(true))
                             {
                                 if (questionParentLinearLayout.GetChildAt(0) is CheckBox multipleMatrixFreeText)
@@ -648,7 +648,7 @@ namespace JalbeLia.Droid.Activities
                             break;
                         case QuestionTags.SingleChoiceMatrixDropdown:
                         {
-                            questionTypeText = QuestionType.SingleChoiceMatrixDropdown.ToString();
+                            questionTypeText = QuestionType.SingleChoiceMatrix.ToString();
                             TableLayout singleChoiceMatrixDropDownQuestionTableLayout = null;
                             for (var j = 0; j < questionParentLinearLayout.ChildCount; j++)
                             {
@@ -682,7 +682,7 @@ namespace JalbeLia.Droid.Activities
                             break;
                         case QuestionTags.MultiChoiceMatrixDropdown:
                         {
-                            questionTypeText = QuestionType.MultiChoiceMatrixDropdown.ToString();
+                            questionTypeText = QuestionType.MultiChoiceMatrix.ToString();
                             TableLayout multiChoiceMatrixDropDownQuestionTableLayout = null;
                             for (var j = 0; j < questionParentLinearLayout.ChildCount; j++)
                             {
@@ -1080,7 +1080,7 @@ namespace JalbeLia.Droid.Activities
 
         private static string SaveCurrentPublication()
         {
-            return DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.DbPublication,
+            return DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.Publication,
                 Publications.PublicationsList?[IndexResources.PublicationIndex]);
         }
 
@@ -1104,7 +1104,7 @@ namespace JalbeLia.Droid.Activities
                 }
             }
             
-            return DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.DbRespondent, respondent);
+            return DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.Respondent, respondent);
         }
 
         private Answer GetAnswerFromSpinner(int pageIndex, int dropDownAlternativeIndex, LinearLayout dropDownParent)
@@ -1208,10 +1208,10 @@ namespace JalbeLia.Droid.Activities
             {
                 if (_mDbSurvey.Pages[_mCurrentPageIndex].Questions[i].IsMandatory ||
                     _mDbSurvey.Pages[_mCurrentPageIndex].Questions[i].QuestionType ==
-                    QuestionType.SingleChoiceMatrix.ToString())
+                    QuestionType.Freetext.ToString())
                 {
                     if (_mDbSurvey.Pages[_mCurrentPageIndex].Questions[i].QuestionType ==
-                        QuestionType.SingleChoiceMatrix.ToString())
+                        QuestionType.Freetext.ToString())
                     {
                         for (var j = 0; j < _mDbSurvey.Pages[_mCurrentPageIndex].Questions[i].Alternatives.Count; j++)
                         {
@@ -2766,7 +2766,7 @@ namespace JalbeLia.Droid.Activities
                             {
                                 if (alternativeLinearLayointHorizontal.Tag.Equals(true))
                                 {
-                                    alternativeLinearLayointHorizontal.Background = ContextCompat.GetDrawable(this, Resource.Drawable.JalbeLiaDarkSkyBlue);
+                                    alternativeLinearLayointHorizontal.Background = null;
                                 }
 
                                 if (alternativeLinearLayointHorizontal.Orientation == Orientation.Horizontal &&
@@ -2825,7 +2825,7 @@ namespace JalbeLia.Droid.Activities
             {
                 try
                 {
-                    var dropDownQuestionAlternative = FindViewById<Spinner>(id);
+                    var dropDownQuestionAlternative = FindViewById<LinearLayout>(id)?.GetChildAt(0) as Spinner;
                     if (dropDownQuestionAlternative != null &&
                         dropDownQuestionAlternative.SelectedItemPosition == alternativeIndex + 1)
                     {

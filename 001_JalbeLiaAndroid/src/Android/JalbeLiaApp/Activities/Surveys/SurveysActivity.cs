@@ -90,7 +90,7 @@ namespace JalbeLia.Droid.Activities
                         JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Error get surveys list surveys activity - ConnectAndGetSurveysInfoList - default = " + getSurveysInfoListResult);
                     }
                     break;
-                case ApiFunctions.ApiResultsType.ApiUnreachable:
+                case ApiFunctions.ApiResultsType.CanNotReachApi:
                     ShowSnackbar(JalbeLiaResources.GetStringResource("canNotReachApi"));
                     JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Can not reach API surveys activity - ConnectAndGetSurveysInfoList");
                     break;
