@@ -65,6 +65,10 @@ namespace JalbeLia.Droid.Activities
             }
             else if (_mDbSurvey.Pages[_mCurrentPageIndex].Questions is { } pageQuestions)
             {
+                // Numbers follow the survey's order, whatever pages were skipped
+                _mQuestionNumber = 1 + _mDbSurvey.Pages.Take(_mCurrentPageIndex)
+                    .Sum(page => page.Questions?.Count(IsNumberedQuestion) ?? 0);
+
                 for (var i = 0; i < pageQuestions.Count; i++)
                 {
                     try
@@ -124,7 +128,7 @@ namespace JalbeLia.Droid.Activities
             {
                 var questionName = NewTextView(null, QuestionNameTextSize, IgnoreTag);
                 questionName.TextFormatted = HtmlCompat.FromHtml(
-                    (_mDbSurvey.ShowQuestionNumber && questionTag >= 0 ? _mQuestionNumber++ + ". " : "") + question.Name +
+                    (_mDbSurvey.ShowQuestionNumber && IsNumberedQuestion(question) ? _mQuestionNumber++ + ". " : "") + question.Name +
                     (question.IsMandatory ? " *" : ""), HtmlCompat.FromHtmlModeLegacy);
                 questionOptionalNumberQuestionParentLinearLayout.AddView(questionName);
             }
@@ -256,7 +260,7 @@ namespace JalbeLia.Droid.Activities
 
             var dropDown = new Spinner(this)
             {
-                Id = -question.Id, // TEMP
+                Id = question.Id,
                 Adapter = new ArrayAdapter<string>(this, global::Android.Resource.Layout.SimpleSpinnerDropDownItem,
                     dropDownItems),
                 Tag = freeTextIndex + 1
@@ -553,6 +557,13 @@ namespace JalbeLia.Droid.Activities
                 designObjectImageView.Tag = IgnoreTag;
                 questionOptionalNumberQuestionParentLinearLayout.AddView(designObjectImageView);
             }
+        }
+
+        private static bool IsNumberedQuestion(SurveyQuestion question)
+        {
+            // Comment and Image questions have no number
+            var questionTag = QuestionTag.GetQuestionTagAsShort(question.QuestionType);
+            return questionTag >= 0 && questionTag != QuestionTag.Comment;
         }
 
         private static bool IsBeforeQuestion(string? position)
