@@ -87,14 +87,20 @@ namespace Android.Stub
 			}
 		}
 
-		// a view of the open dialog or of the top activity (then the menu's action views), by id name or number
+		// a view of the open dialog or of the top activity (then the menu's action views), by id name or number;
+		// "A/B" is the view B inside the view A (views built in code share ids)
 		public static View? FindView(string id)
 		{
-			var number = int.TryParse(id, out var n) ? n : AppResources.Id("id", id);
-			if (number == -1) return null;
-			return Windows().Select(w => w.FindViewById(number)).FirstOrDefault(v => v != null)
-			       ?? (TopActivity?.OptionsMenu?.FindItem(number) as IMenuItem)?.ActionView;
+			var numbers = id.Split('/').Select(part => int.TryParse(part, out var n) ? n : AppResources.Id("id", part)).ToList();
+			if (numbers.Contains(-1)) return null;
+			var view = Windows().Select(w => w.FindViewById(numbers[0])).FirstOrDefault(v => v != null)
+			           ?? (TopActivity?.OptionsMenu?.FindItem(numbers[0]) as IMenuItem)?.ActionView;
+			foreach (var number in numbers.Skip(1)) view = view?.Find(v => v != view && v.Id == number);
+			return view;
 		}
+
+		// the view itself when it is a T, else the first T inside it
+		private static T? Inner<T>(View view) where T : View => view as T ?? view.Find(v => v is T) as T;
 
 		// a tap: a view that takes focus in touch mode takes it first, a pull-to-refresh layout is pulled
 		public static void Tap(string id) => Act(id, view =>
@@ -107,7 +113,7 @@ namespace Android.Stub
 		// focus in, the text typed key by key (the search field of a menu takes it as its query), the editor action, focus out
 		public static void Type(string id, string text) => Act(id, view =>
 		{
-			switch (view)
+			switch (view as SearchView ?? Inner<EditText>(view) ?? view)
 			{
 				case SearchView searchView:
 					searchView.SetQuery(text, false);
@@ -122,9 +128,9 @@ namespace Android.Stub
 			}
 		});
 
-		public static void Select(string id, int position) => Act(id, view => (view as AbsSpinner ?? throw new InvalidOperationException($"{id} is not a drop-down")).SelectByUser(position));
+		public static void Select(string id, int position) => Act(id, view => (Inner<AbsSpinner>(view) ?? throw new InvalidOperationException($"{id} is not a drop-down")).SelectByUser(position));
 
-		public static void Seek(string id, int progress) => Act(id, view => (view as AbsSeekBar ?? throw new InvalidOperationException($"{id} is not a slider")).SetProgressByUser(progress));
+		public static void Seek(string id, int progress) => Act(id, view => (Inner<AbsSeekBar>(view) ?? throw new InvalidOperationException($"{id} is not a slider")).SetProgressByUser(progress));
 
 		public static void ClickItem(string id, int row) => Act(id, view =>
 			((view as RecyclerView ?? throw new InvalidOperationException($"{id} is not a list")).GetChildAt(row) ?? throw new ArgumentOutOfRangeException(nameof(row), $"{id} has no row {row}")).PerformClick());
