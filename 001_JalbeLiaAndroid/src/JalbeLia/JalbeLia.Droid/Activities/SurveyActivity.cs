@@ -810,7 +810,7 @@ namespace JalbeLia.Droid.Activities
                         if (multipleMatchFound)
                         {
                             if (_mDbSurvey.Pages[_mCurrentPageIndex].MultipleSwitchPageRules[i].Condition !=
-                                ConditionTag.OR.ToString())
+                                ConditionTag.AND.ToString())
                             {
                                 multipleMatchFound = false;
                                 i--;
@@ -1051,7 +1051,7 @@ namespace JalbeLia.Droid.Activities
                             if (i + 1 < _mDbSurvey.Pages[_mCurrentPageIndex].MultipleSwitchPageRules.Count)
                             {
                                 if (_mDbSurvey.Pages[_mCurrentPageIndex].MultipleSwitchPageRules[i + 1].Condition ==
-                                    ConditionTag.AND.ToString() && !multipleMatchFound)
+                                    ConditionTag.OR.ToString() && !multipleMatchFound)
                                 {
                                     break;
                                 }
