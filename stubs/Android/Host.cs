@@ -25,7 +25,11 @@ namespace Android.Stub
 		private const int HomeId = 16908332;
 		private static UiLoop _mLoop = new();
 		private static int _mPendingLaunches;
-		private static long _mThreadPoolCompleted = -1;
+		private static int _mAppWorkers, _mAppWorkStarted, _mAppWorkSeen = -1, _mQuietLooks;
+		[ThreadStatic] private static bool _mRunsAppWork;
+		// the app's mark: code run by the UI loop carries it in its execution context, and so does the work it puts
+		// on the thread pool (Task.Run, continuations, timers), which is how a worker running the app's work is seen
+		internal static readonly AsyncLocal<object?> AppMark = new(AppMarkChanged);
 		private static readonly List<string> _mMessages = new();
 		internal static readonly List<Activity> Stack = new();
 		internal static readonly List<Dialog> Dialogs = new();
@@ -66,9 +70,9 @@ namespace Android.Stub
 		}
 
 		// runs the UI queue on the calling thread until it is empty, no async void method of the app is pending,
-		// no HTTP request is out and the thread pool is quiet; false if that took longer than the timeout
+		// no HTTP request is out and no worker runs the app's work; false if that took longer than the timeout
 		public static bool RunUntilIdle(double timeoutSeconds = 60) =>
-			_mLoop.Pump(() => _mLoop.Idle && Volatile.Read(ref HttpWatch.InFlight) == 0 && ThreadPoolQuiet(), TimeSpan.FromSeconds(timeoutSeconds));
+			_mLoop.Pump(() => _mLoop.Idle && Volatile.Read(ref HttpWatch.InFlight) == 0 && AppWorkQuiet(), TimeSpan.FromSeconds(timeoutSeconds));
 
 		// lets the app's timers run for that long, then runs until idle
 		public static void Wait(double seconds)
@@ -317,16 +321,24 @@ namespace Android.Stub
 			if (TopActivity is { } activity) yield return activity.Window!.DecorView;
 		}
 
-		// nothing queued, no worker busy (but the caller), nothing done since the last look
-		private static bool ThreadPoolQuiet()
+		// nothing queued, no worker on the app's work, none started since the last look, twice in a row
+		private static bool AppWorkQuiet()
 		{
-			ThreadPool.GetMaxThreads(out var maxWorkers, out _);
-			ThreadPool.GetAvailableThreads(out var availableWorkers, out _);
-			var busy = maxWorkers - availableWorkers - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
-			var completed = ThreadPool.CompletedWorkItemCount;
-			var quiet = ThreadPool.PendingWorkItemCount == 0 && busy <= 0 && completed == _mThreadPoolCompleted;
-			_mThreadPoolCompleted = completed;
-			return quiet;
+			var started = Volatile.Read(ref _mAppWorkStarted);
+			var quiet = ThreadPool.PendingWorkItemCount == 0 && Volatile.Read(ref _mAppWorkers) == 0 && started == _mAppWorkSeen;
+			_mAppWorkSeen = started;
+			_mQuietLooks = quiet ? _mQuietLooks + 1 : 0;
+			return _mQuietLooks >= 2;
+		}
+
+		// a worker (not the UI thread) takes up or leaves the app's execution context
+		private static void AppMarkChanged(AsyncLocalValueChangedArgs<object?> e)
+		{
+			var app = e.CurrentValue != null && Thread.CurrentThread.IsThreadPoolThread && !_mLoop.IsUiThread;
+			if (app == _mRunsAppWork) return;
+			_mRunsAppWork = app;
+			if (app) Interlocked.Increment(ref _mAppWorkStarted);
+			Interlocked.Add(ref _mAppWorkers, app ? 1 : -1);
 		}
 
 		#endregion
@@ -511,8 +523,10 @@ namespace Android.Stub
 		internal bool Pump(Func<bool> done, TimeSpan limit)
 		{
 			var previous = Current;
+			var previousMark = Host.AppMark.Value;
 			_mThreadId = System.Environment.CurrentManagedThreadId;
 			SetSynchronizationContext(this);
+			Host.AppMark.Value = this;
 			var watch = Stopwatch.StartNew();
 			try
 			{
@@ -534,6 +548,7 @@ namespace Android.Stub
 			finally
 			{
 				SetSynchronizationContext(previous);
+				Host.AppMark.Value = previousMark;
 			}
 		}
 	}

@@ -36,7 +36,7 @@ public class AppSession : IDisposable
 
     public string Run(string command) => global::Device.Device.Run(command);
 
-    public string Run(params string[] commands) => commands.Select(Run).Last();
+    public string Run(params string[] commands) => commands.Select(Run).ToList().Last(); // ToList: Last alone would run only the last command
 
     // past the first screen's update prompt, logged in as anna
     public string LogIn(string user = "anna", string password = "anna123")
@@ -53,6 +53,9 @@ public class AppSession : IDisposable
         Environment.SetEnvironmentVariable("JALBELIA_API_URL", DeadUrl());
         Environment.SetEnvironmentVariable("JALBELIA_CHECK_URL", DeadUrl());
     }
+
+    // the API gone, the connectivity check still answering
+    public void StopApi() => Environment.SetEnvironmentVariable("JALBELIA_API_URL", DeadUrl());
 
     private static string DeadUrl()
     {
