@@ -88,11 +88,11 @@ namespace SurveyApi
         private string SurveyFile(string publicId) => Path.Combine(dataFolder, "surveys", Path.GetFileName(publicId) + ".json");
         private static string BaseUrl(HttpRequest request) => $"{request.Scheme}://{request.Host}{request.PathBase}/";
 
-        // the server's publications of a survey and those uploaded for it
+        // the server's publications of a survey and those uploaded for it (once, even when sent back with a deleted survey)
         private List<Publication> PublicationsOf(string surveyId) =>
         [
             .. PublicationEntries().Where(p => p.SurveyId == surveyId).Select(p => new Publication { Id = p.Id, Name = p.Name, SurveyId = p.SurveyId, CreateDate = p.CreateDate }),
-            .. store.Publications.Values.Where(p => p.SurveyId == surveyId).Select(p => new Publication { Id = p.Id, Name = p.Name, SurveyId = p.SurveyId, CreateDate = p.CreateDate })
+            .. store.Publications.Values.Where(p => p.SurveyId == surveyId && PublicationEntries().All(e => e.Id != p.Id)).Select(p => new Publication { Id = p.Id, Name = p.Name, SurveyId = p.SurveyId, CreateDate = p.CreateDate })
         ];
 
         private Survey? SurveyOf(string? publicId) => publicId != null && File.Exists(SurveyFile(publicId))
@@ -132,8 +132,7 @@ namespace SurveyApi
             app.MapGet("/" + Url.GetSurveyLastModifiedDateApiUrl + "{publicId}", (string publicId) =>
                 Surveys().FirstOrDefault(s => s.PublicId == publicId) is { } survey ? Results.Json(survey.DateLastModified) : Results.NotFound());
 
-            app.MapGet("/" + Url.PublicationslistApiUrl + "{surveyId}", (string surveyId) =>
-                Surveys().Any(s => s.PublicId == surveyId) ? Results.Json(PublicationsOf(surveyId)) : Results.NotFound());
+            app.MapGet("/" + Url.PublicationslistApiUrl + "{surveyId}", (string surveyId) => Results.Json(PublicationsOf(surveyId))); // none for a survey it no longer has
             app.MapGet("/" + Url.StyleSheetHeaderApiUrl + "{publicationId}", (string publicationId, HttpRequest request) =>
                 PublicationEntries().FirstOrDefault(p => p.Id == publicationId && !string.IsNullOrEmpty(p.Header)) is { } publication
                     ? Results.Json(BaseUrl(request) + publication.Header) : Results.NotFound());
