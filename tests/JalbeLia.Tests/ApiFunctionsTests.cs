@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using JalbeLia.Data.API;
 using JalbeLia.Data.Classes;
@@ -15,23 +13,13 @@ namespace JalbeLia.Tests;
 // ApiFunctions against the survey server replacement, started in-process on a loopback port with a copy of its data folder.
 public class ApiFunctionsTests : IDisposable
 {
-    private readonly string _mFolder;
-    private readonly string _mDataFolder;
-    private readonly SurveyServer _mServer;
+    private readonly AppSession _mSession = new();
+    private string _mFolder => _mSession.Folder;
+    private string _mDataFolder => _mSession.DataFolder;
+    private SurveyServer _mServer => _mSession.Server;
 
     public ApiFunctionsTests()
     {
-        _mFolder = Path.Combine(Path.GetTempPath(), "JalbeLiaTests", Guid.NewGuid().ToString("N")) + "/";
-        _mDataFolder = _mFolder + "data/";
-        foreach (var file in Directory.GetFiles(SurveyServer.DefaultDataFolder, "*", SearchOption.AllDirectories))
-        {
-            var copy = _mDataFolder + Path.GetRelativePath(SurveyServer.DefaultDataFolder, file);
-            Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
-            File.Copy(file, copy);
-        }
-
-        _mServer = SurveyServer.Start("http://127.0.0.1:0", _mDataFolder);
-        Environment.SetEnvironmentVariable("JALBELIA_API_URL", _mServer.BaseUrl);
         Environment.SetEnvironmentVariable("JALBELIA_CHECK_URL", DeadUrl());
         PathsResources.DbPath = _mFolder + PathsResources.DatabaseFolderName;
         Directory.CreateDirectory(PathsResources.DbPath);
@@ -41,24 +29,10 @@ public class ApiFunctionsTests : IDisposable
         IndexResources.PublicationIndex = 0;
     }
 
-    public void Dispose()
-    {
-        _mServer.Dispose();
-        Environment.SetEnvironmentVariable("JALBELIA_API_URL", null);
-        Environment.SetEnvironmentVariable("JALBELIA_CHECK_URL", null);
-        try { Directory.Delete(_mFolder, true); } catch (IOException) { }
-    }
+    public void Dispose() => _mSession.Dispose();
 
     #region helpers
-    // a loopback URL nothing listens on
-    private static string DeadUrl()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return $"http://127.0.0.1:{port}/";
-    }
+    private static string DeadUrl() => AppSession.DeadUrl();
 
     // log in as anna, list her surveys, pick one and its publications, as the screens do
     private static async Task OpenSurvey(string surveyPublicId)

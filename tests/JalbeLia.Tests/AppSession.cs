@@ -57,7 +57,8 @@ public class AppSession : IDisposable
     // the API gone, the connectivity check still answering
     public void StopApi() => Environment.SetEnvironmentVariable("JALBELIA_API_URL", DeadUrl());
 
-    private static string DeadUrl()
+    // a loopback URL nothing listens on
+    public static string DeadUrl()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
