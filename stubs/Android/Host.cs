@@ -41,10 +41,7 @@ namespace Android.Stub
 		#region public API
 
 		// where the app's binaries, Resources/ and AndroidManifest.xml are
-		public static string AppDirectory { get; set; } = AppContext.BaseDirectory;
-
-		// a line for each toast, snackbar and intent, as it is shown
-		public static event Action<string>? Message;
+		public static string AppDirectory { get; } = AppContext.BaseDirectory;
 
 		public static Activity? TopActivity => Stack.LastOrDefault();
 
@@ -227,9 +224,7 @@ namespace Android.Stub
 
 		internal static void Shown(string kind, string? text)
 		{
-			var line = $"{kind}: {text}";
-			lock (_mMessages) _mMessages.Add(line);
-			Message?.Invoke(line);
+			lock (_mMessages) _mMessages.Add($"{kind}: {text}");
 		}
 
 		// the new activity comes after the work in hand, as on a device
