@@ -91,6 +91,8 @@ namespace Android.Widget
 
 		public float TextSize { get; set; } = 14f;
 
+		public void SetTextSize(Util.ComplexUnitType unit, float size) => TextSize = size;
+
 		public GravityFlags Gravity { get; set; }
 
 		public IMovementMethod? MovementMethod { get; set; }

@@ -23,12 +23,29 @@ public class AppStartTests : IDisposable
 
     private string LoginWith(string user, string password) => _mSession.Run($"type editText_username_loginActivity {user}", $"type editText_password_loginActivity {password}", "tap button_login_loginActivity");
 
-    private void RemoveSurveyFromServer(string name)
+    private void EditServerSurveyList(Action<JsonArray> edit)
     {
         var file = _mSession.DataFolder + "surveys.json";
         var surveys = JsonNode.Parse(File.ReadAllText(file))!.AsArray();
-        surveys.Remove(surveys.First(s => (string?)s!["Name"] == name));
+        edit(surveys);
         File.WriteAllText(file, surveys.ToJsonString());
+    }
+
+    // the built device in a child process, for what ends the process: its output for those commands
+    private string RunDeviceProcess(string commands)
+    {
+        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        {
+            ArgumentList = { Path.Combine(AppContext.BaseDirectory, "Device.dll"), "--data", _mSession.AppFolder },
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true
+        };
+        using var device = Process.Start(start)!;
+        device.StandardInput.Write(commands);
+        device.StandardInput.Close();
+        var output = device.StandardOutput.ReadToEnd();
+        Assert.True(device.WaitForExit(60_000));
+        return output;
     }
     #endregion
 
@@ -80,25 +97,27 @@ public class AppStartTests : IDisposable
         Assert.DoesNotContain("Dialog: UpdateApp", _mSession.Start());
     }
 
-    // Update ends the process (System.Environment.Exit), so the built device runs it in a child process
+    // Update ends the process (System.Environment.Exit)
     [Fact]
     public void UpdatePrompt_UpdateOpensStoreLinkAndEndsTheApp()
     {
-        var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-        {
-            ArgumentList = { Path.Combine(AppContext.BaseDirectory, "Device.dll"), "--data", _mSession.AppFolder },
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true
-        };
-        using var device = Process.Start(start)!;
-        device.StandardInput.Write("tap updateAppUpdateButton\nscreen\n");
-        device.StandardInput.Close();
-        var output = device.StandardOutput.ReadToEnd();
-        Assert.True(device.WaitForExit(60_000));
+        var output = RunDeviceProcess("tap updateAppUpdateButton\nscreen\n");
 
         Assert.Contains("Dialog: UpdateApp", output);
         Assert.Contains("Intent: android.intent.action.VIEW market://details?id=jalbelia.droid", output);
         Assert.DoesNotContain("> screen", output);
+    }
+
+    // a failed update check (here a version number the app cannot read) would end the app from a worker thread
+    [Fact]
+    public void UpdateCheck_ServerVersionTheAppCannotRead_IsLoggedAndLoginGoesOn()
+    {
+        File.WriteAllText(_mSession.DataFolder + "version.json", File.ReadAllText(_mSession.DataFolder + "version.json").Replace("\"1.1\"", "\"1.1.0\""));
+        var output = RunDeviceProcess("type editText_username_loginActivity anna\ntype editText_password_loginActivity anna123\ntap button_login_loginActivity\n");
+
+        Assert.DoesNotContain("Dialog: UpdateApp", output);
+        Assert.Contains("Activity: SurveysActivity", output);
+        Assert.Contains("Error CheckAppUpdate login activity = System.FormatException", File.ReadAllText(_mSession.AppFolder + "JalbeLia/JalbeLiaLog.txt"));
     }
 
     [Fact]
@@ -112,7 +131,7 @@ public class AppStartTests : IDisposable
         Assert.Equal(["circle_green_24 Old survey", "circle_red_24 Patient experience", "circle_red_24 Staff survey", "circle_orange_24 Visitor feedback"], Rows(screen));
         Assert.Equal(-1, (DbFunctions.Get(DbFunctions.DbTypes.SurveyInfo, "u-annas-old") as DbSurveyInfo)?.Status);
 
-        RemoveSurveyFromServer("Staff survey");
+        EditServerSurveyList(surveys => surveys.Remove(surveys.First(s => (string?)s!["Name"] == "Staff survey")));
         screen = _mSession.Run("tap surveys_activity_swipe_to_refresh_layout");
         Assert.Equal(["circle_green_24 Old survey", "circle_red_24 Patient experience", "circle_orange_24 Visitor feedback"], Rows(screen));
 
@@ -130,6 +149,16 @@ public class AppStartTests : IDisposable
         Assert.Equal(["circle_red_24 Visitor feedback"], Rows(_mSession.Run("type search_view VIS")));
         Assert.Equal(3, Rows(_mSession.Run("type search_view")).Count);
         Assert.Equal(["circle_red_24 Visitor feedback", "circle_red_24 Staff survey", "circle_red_24 Patient experience"], Rows(_mSession.Run("menu sortItemAppMenu")));
+    }
+
+    [Fact]
+    public void SurveyList_ServerListFailsAtFirstLoad_ErrorShown_SortAndSearchLeaveTheEmptyList()
+    {
+        EditServerSurveyList(surveys => surveys[0]!["DateLastModified"] = null);
+        var screen = _mSession.LogIn();
+        Assert.Contains("Snackbar: Failed", screen);
+        Assert.Contains("rows=0", _mSession.Run("menu sortItemAppMenu"));
+        Assert.Contains("rows=0", _mSession.Run("type search_view Staff"));
     }
 
     [Fact]

@@ -104,17 +104,20 @@ public class LoginActivity : AndroidX.AppCompat.App.AppCompatActivity
 				break;
 			}
 		}
-		_mTextViewFooterLoginActivity.TextSize = textSize;
-		_mTextViewPrivacyFooterLoginActivity.TextSize = textSize;
+		_mTextViewFooterLoginActivity.SetTextSize(ComplexUnitType.Px, textSize);
+		_mTextViewPrivacyFooterLoginActivity.SetTextSize(ComplexUnitType.Px, textSize);
 		//check for app update
-		try
+		Task.Run(async () =>
 		{
-			Task.Run(CheckAppUpdate);
-		}
-		catch (Exception ex)
-		{
-			JalbeLiaLogFile.SaveToJalbeLiaLogFile($"Error CheckAppUpdate login activity = {ex}");
-		}
+			try
+			{
+				await CheckAppUpdate();
+			}
+			catch (Exception ex)
+			{
+				JalbeLiaLogFile.SaveToJalbeLiaLogFile($"Error CheckAppUpdate login activity = {ex}");
+			}
+		});
 		//dialog
 		var alertDialogBuilder = new global::Android.App.AlertDialog.Builder(this);
 		_mProgressDialogLoginActivity = alertDialogBuilder.Create();
@@ -125,7 +128,7 @@ public class LoginActivity : AndroidX.AppCompat.App.AppCompatActivity
 	}
 	#endregion
 	#region check app update
-	private async void CheckAppUpdate()
+	private async Task CheckAppUpdate()
 	{
 		var checkResult = await ApiFunctions.IsApiReachable();
 		if (checkResult != ApiFunctions.ApiResultsType.Ok) return;

@@ -161,7 +161,7 @@ namespace JalbeLia.Droid.Activities
             {
                 RunOnUiThread(() =>
                 {
-                    _mSurveysActivityRecycleViewAdapter.NotifyDataSetChanged();
+                    _mSurveysActivityRecycleViewAdapter?.NotifyDataSetChanged();
                 });
             });
         }
@@ -180,7 +180,7 @@ namespace JalbeLia.Droid.Activities
                     break;
                 case Resource.Id.sortItemAppMenu:
                     SurveysInfo.ReverseSurveysList();
-                    _mSurveysActivityRecycleViewAdapter.NotifyDataSetChanged();
+                    _mSurveysActivityRecycleViewAdapter?.NotifyDataSetChanged();
                     break;
             }
             return base.OnOptionsItemSelected(item);
@@ -194,7 +194,7 @@ namespace JalbeLia.Droid.Activities
             alert.SetPositiveButton(JalbeLiaResources.GetStringResource("exitAlertDialogYES"), (senderAlert, args) =>
             {
                 Finish();
-                Environment.Exit(0);
+                System.Environment.Exit(0);
             });
 
             alert.SetNegativeButton(JalbeLiaResources.GetStringResource("exitAlertDialogNO"), (senderAlert, args) =>
