@@ -133,6 +133,21 @@ public class PublicationsTests : IDisposable
     }
 
     [Fact]
+    public void Download_ImageTheServerLacks_FailureShown_SurveyStaysNotDownloadedUntilARetryWorks()
+    {
+        File.Move(_mSession.DataFolder + "images/doctor.png", _mSession.Folder + "doctor.png");
+        var screen = Download("Patient experience");
+        Assert.Contains("Snackbar: " + T("failedSavingSurveyImage"), screen);
+        Assert.DoesNotContain(T("successfulDownloadSurvey"), screen);
+        Assert.DoesNotContain("disabled", Line(screen, "buttonSurveyPublicationsDownloadPublicationsActivity"));
+        Assert.Contains("disabled", Line(screen, "floatingActionButtonPublicationsActivity"));
+        Assert.Empty(Db<DbSurveyInfo>("SurveysInfo.db"));
+
+        File.Move(_mSession.Folder + "doctor.png", _mSession.DataFolder + "images/doctor.png");
+        Assert.Contains("Snackbar: " + T("successfulDownloadSurvey"), Run("tap buttonSurveyPublicationsDownloadPublicationsActivity"));
+    }
+
+    [Fact]
     public void DownloadButton_ServerChangedButAnswersWait_StaysDisabled()
     {
         Download("Visitor feedback");
@@ -196,6 +211,17 @@ public class PublicationsTests : IDisposable
         Assert.Equal(File.ReadAllBytes(_mSession.DataFolder + "images/header-orange.png"), File.ReadAllBytes(_mSession.AppFolder + "StyleSheetHeaders/p-entrance.png"));
         Run("up", "type editText_pinCode_ConfirmPinCodeDialog 1234", "tap button_ok_ConfirmPinCodeDialog");
         Assert.Contains("text=\"1234\"", Line(Run("item recyclerViewPublicationsActivity 0"), "editTextPinCodePublication"));
+    }
+
+    [Fact]
+    public void StartAnswering_HeaderImageTheServerLacks_FailureShown_DialogStays()
+    {
+        Download("Visitor feedback");
+        File.Delete(_mSession.DataFolder + "images/header-orange.png");
+        var screen = Run("item recyclerViewPublicationsActivity 0", "type editTextPinCodePublication 1234", "tap buttonStartAnsweringPublication");
+        Assert.StartsWith("Activity: PublicationsActivity", screen);
+        Assert.Contains("Dialog: Publication", screen);
+        Assert.Contains("Toast: " + T("failedSavingStyleSheetHeader"), screen);
     }
 
     [Fact]

@@ -301,6 +301,7 @@ namespace JalbeLia.Droid.Activities
 
                                         if (insertOrUpdateSurveyResult == "Ok")
                                         {
+                                            var imagesSaved = true;
                                             // Contains images_url? Save TO Directory.
                                             if (imagesUrlsIds.Count != 0)
                                             {
@@ -314,16 +315,23 @@ namespace JalbeLia.Droid.Activities
 
                                                         await using var outStreamNotThumbnail = new FileStream(fileName!, FileMode.Create);
 
-                                                        if (!await bitmap!.CompressAsync(Bitmap.CompressFormat.Png!, 100, outStreamNotThumbnail))
+                                                        if (bitmap == null || !await bitmap.CompressAsync(Bitmap.CompressFormat.Png!, 100, outStreamNotThumbnail))
                                                         {
                                                             ShowSnackbar(JalbeLiaResources.GetStringResource("failedSavingSurveyImage"));
                                                             JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Error save survey's question image or alternative image publications activity - ButtonSurveyDownloadPublicationsActivityClick");
+                                                            imagesSaved = false;
                                                             break;
                                                         }
 
                                                         bitmap.Recycle();
                                                     }
                                                 }
+                                            }
+
+                                            if (!imagesSaved)
+                                            {
+                                                SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status = (int)JalbeLiaResources.SurveyInfoStatus.NotDownloaded;
+                                                break;
                                             }
 
                                             SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status = (int)JalbeLiaResources.SurveyInfoStatus.Downloaded;

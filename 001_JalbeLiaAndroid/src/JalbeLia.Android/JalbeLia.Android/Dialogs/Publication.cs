@@ -140,7 +140,7 @@ namespace JalbeLia.Droid.Dialogs
                                 Directory.CreateDirectory(PathsResources.StyleSheetHeaderPath);
                             await using (var fileStreamStyleSheetHeaderImage = new FileStream(headerStyleSheetHeaderFullPath, FileMode.Create))
                             {
-                                if (await styleSheetHeaderbitmap!.CompressAsync(Bitmap.CompressFormat.Png, 100, fileStreamStyleSheetHeaderImage))
+                                if (styleSheetHeaderbitmap != null && await styleSheetHeaderbitmap.CompressAsync(Bitmap.CompressFormat.Png, 100, fileStreamStyleSheetHeaderImage))
                                 {
                                     _mView?.Context?.StartActivity(typeof(Activities.SurveyActivity));
                                     Dismiss();
@@ -151,7 +151,7 @@ namespace JalbeLia.Droid.Dialogs
                                     JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Error save style sheet header image Publication dialog - ButtonStartAnsweringPublicationActivityClick");
                                 }
                             }
-                            styleSheetHeaderbitmap.Recycle();
+                            styleSheetHeaderbitmap?.Recycle();
                         }
                         else
                         {
@@ -419,19 +419,19 @@ namespace JalbeLia.Droid.Dialogs
                         }
                         
                         UpdatePublicationStatus();
-                        if (upDeleteNrCounter != 0 || upMultipleDeleteNrCounter != 0 ||
-                            upNotFoundNrCounter != 0)
-                        {
-                            StringBuilder stringDeleteResults = new StringBuilder(JalbeLiaResources.GetStringResource("uploadAnswerSuccessful")).Append(JalbeLiaResources.GetStringResource("but"));
-                            if (upDeleteNrCounter != 0)
-                                stringDeleteResults.Append("[" + upDeleteNrCounter + "]" + JalbeLiaResources.GetStringResource("deletePublicationAnswerUnsuccessful")).AppendLine();
-                            if (upMultipleDeleteNrCounter != 0)
-                                stringDeleteResults.AppendLine("[" + upMultipleDeleteNrCounter + "]" + JalbeLiaResources.GetStringResource("respondentObjectDeletedfromManyRecords")).AppendLine();
-                            if (upNotFoundNrCounter != 0)
-                                stringDeleteResults.AppendLine("[" + upNotFoundNrCounter + "]" + JalbeLiaResources.GetStringResource("respondentObjectNotFoundToDelete")).AppendLine();
-                            ShowToast(stringDeleteResults.ToString());
-                            JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("There is at least failed on delete answer or warning while trying to delete from the DB! publication dialog = " + stringDeleteResults);
-                        }
+                    }
+                    if (upDeleteNrCounter != 0 || upMultipleDeleteNrCounter != 0 ||
+                        upNotFoundNrCounter != 0)
+                    {
+                        StringBuilder stringDeleteResults = new StringBuilder(JalbeLiaResources.GetStringResource("uploadAnswerSuccessful")).Append(JalbeLiaResources.GetStringResource("but"));
+                        if (upDeleteNrCounter != 0)
+                            stringDeleteResults.Append("[" + upDeleteNrCounter + "]" + JalbeLiaResources.GetStringResource("deletePublicationAnswerUnsuccessful")).AppendLine();
+                        if (upMultipleDeleteNrCounter != 0)
+                            stringDeleteResults.AppendLine("[" + upMultipleDeleteNrCounter + "]" + JalbeLiaResources.GetStringResource("respondentObjectDeletedfromManyRecords")).AppendLine();
+                        if (upNotFoundNrCounter != 0)
+                            stringDeleteResults.AppendLine("[" + upNotFoundNrCounter + "]" + JalbeLiaResources.GetStringResource("respondentObjectNotFoundToDelete")).AppendLine();
+                        ShowToast(stringDeleteResults.ToString());
+                        JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("There is at least failed on delete answer or warning while trying to delete from the DB! publication dialog = " + stringDeleteResults);
                     }
                     break;
                 
