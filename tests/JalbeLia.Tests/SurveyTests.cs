@@ -1,3 +1,4 @@
+using System.Buffers.Binary;
 using System.Text.RegularExpressions;
 using JalbeLia.Data.Classes;
 using JalbeLia.Data.DB;
@@ -194,6 +195,20 @@ public class SurveyTests : IDisposable
     }
 
     [Fact]
+    public void Next_RefusedWhileAJumpIsChosen_TheJumpIsNotKept()
+    {
+        // "Skip to the waiting time" chosen, the ward missing: Next is refused twice
+        StartSurvey();
+        Run("tap 1004", "tap sendButton_survey", "dialog negative", "tap sendButton_survey", "dialog negative");
+        Assert.Equal("108 109", Page(Run("select 102 1", "tap sendButton_survey")));
+        Assert.Equal("103 104", Page(Run("tap previousButton_survey", "tap 1001", "tap sendButton_survey")));
+
+        // chosen, refused, then "By car" chosen instead
+        StartSurvey();
+        Assert.Equal("103 104", Page(Run("tap 1004", "tap sendButton_survey", "dialog negative", "tap 1001", "select 102 1", "tap sendButton_survey")));
+    }
+
+    [Fact]
     public void Dropdown_AlternativeWithPageSwitch_GoesToItsPage()
     {
         StartSurvey();
@@ -235,6 +250,23 @@ public class SurveyTests : IDisposable
         screen = Run("tap 1065/1061", "tap 1065/1062", "tap 1065/1063", "tap 1066/1061", "tap sendButton_survey");
         AssertRequiredDialog(screen, "* What did you use, and when?\\n    - " + T("multiChoiceMinMaxRequired") + "1 - 2");
         Assert.StartsWith("Activity: ConfirmationActivity", Run("dialog negative", "tap 1065/1063", "tap sendButton_survey"));
+    }
+
+    [Fact]
+    public void LargeImages_ShownAtMost3379PixelsOnTheLongerSide_InProportion()
+    {
+        foreach (var file in Directory.GetFiles(_mSession.DataFolder + "images"))
+        {
+            var png = File.ReadAllBytes(file);
+            BinaryPrimitives.WriteInt32BigEndian(png.AsSpan(16), 2000); // the PNG header's width and height
+            BinaryPrimitives.WriteInt32BigEndian(png.AsSpan(20), 500);
+            File.WriteAllBytes(file, png);
+        }
+        StartSurvey();
+        Assert.Contains("ImageView image=bitmap 3379x844", Run("tap 1004", "select 102 1", "tap sendButton_survey", "seek 109 2"));
+        Assert.Contains("ImageView #headerImage image=bitmap 3379x844", Run("seek 108 1", "tap sendButton_survey"));
+        Run("wait 6");
+        Assert.Matches(@"LinearLayout #106\s+ImageView image=bitmap 3379x844", Run("tap 1001", "select 102 1", "tap sendButton_survey", "tap 1021", "type 104/1031 Anna", "tap sendButton_survey"));
     }
 
     [Fact]

@@ -44,10 +44,16 @@ public class ConfirmationActivity : BaseActivity
                 var headerImageHeight = 2 * headerImageBitmap.Height;
 
                 if (headerImageWidth > 3379)
+                {
+                    headerImageHeight = headerImageHeight * 3379 / headerImageWidth;
                     headerImageWidth = 3379;
+                }
 
                 if (headerImageHeight > 3379)
+                {
+                    headerImageWidth = headerImageWidth * 1689 / headerImageHeight;
                     headerImageHeight = 1689;
+                }
 
                 _mHeaderImageView?.SetImageBitmap(Bitmap.CreateScaledBitmap(headerImageBitmap, headerImageWidth, headerImageHeight, true));
             }

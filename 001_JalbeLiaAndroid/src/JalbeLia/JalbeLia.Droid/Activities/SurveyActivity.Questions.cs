@@ -667,9 +667,12 @@ namespace JalbeLia.Droid.Activities
                     return null;
                 }
 
+                // twice its size, the longer side at most 3379 pixels, in proportion
+                var largest = Math.Max(image.Width, image.Height);
+                var longer = Math.Min(2 * largest, 3379);
                 var imageView = new ImageView(this);
-                imageView.SetImageBitmap(Bitmap.CreateScaledBitmap(image, Math.Min(2 * image.Width, 3379),
-                    Math.Min(2 * image.Height, 3379), true));
+                imageView.SetImageBitmap(Bitmap.CreateScaledBitmap(image, image.Width * longer / largest,
+                    image.Height * longer / largest, true));
                 image.Recycle();
                 return imageView;
             }

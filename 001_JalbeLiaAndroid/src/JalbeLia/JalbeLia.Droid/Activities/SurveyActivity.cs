@@ -1908,6 +1908,14 @@ namespace JalbeLia.Droid.Activities
                 }
             }
 
+            // The page stays when an answer is missing: take back the page switch recorded above
+            if (_mLockPageSwitch && (returnPageText != "EveryThingOk" || returnMatrixPageText != "EveryThingOk"))
+            {
+                _mPageSwitchGoTo = _mLastSwitchGoTo[_mLastSwitchGoTo.Count - 1].Key;
+                _mPageSwitchThenGoTo = _mLastSwitchGoTo[_mLastSwitchGoTo.Count - 1].Value;
+                _mLastSwitchGoTo.RemoveAt(_mLastSwitchGoTo.Count - 1);
+            }
+
             _mLockPageSwitch = false;
             return new List<string> {returnPageText, returnMatrixPageText};
         }
@@ -2334,11 +2342,13 @@ namespace JalbeLia.Droid.Activities
                             var newHeight = 2 * image.Height;
                             if (newWidth > 3379)
                             {
+                                newHeight = newHeight * 3379 / newWidth;
                                 newWidth = 3379;
                             }
 
                             if (newHeight > 3379)
                             {
+                                newWidth = newWidth * 3379 / newHeight;
                                 newHeight = 3379;
                             }
 
@@ -2411,11 +2421,13 @@ namespace JalbeLia.Droid.Activities
                             var newHeight = 2 * image.Height;
                             if (newWidth > 3379)
                             {
+                                newHeight = newHeight * 3379 / newWidth;
                                 newWidth = 3379;
                             }
 
                             if (newHeight > 3379)
                             {
+                                newWidth = newWidth * 3379 / newHeight;
                                 newHeight = 3379;
                             }
 
@@ -3106,7 +3118,7 @@ namespace JalbeLia.Droid.Activities
             {
                 try
                 {
-                    var input = int.Parse(dest.ToString() + source.ToString());
+                    var input = int.Parse(dest.ToString()[..dstart] + source.ToString()[start..end] + dest.ToString()[dend..]);
                     if (IsInRange(_mMax, input))
                     {
                         return null;
