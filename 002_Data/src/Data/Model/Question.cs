@@ -93,8 +93,8 @@ namespace JalbeLia.Data.Model
             switch (legendTypes)
             {
                 case LegendTypes.Letter:
-                    _mPreviousLetter++;
-                    return _mPreviousLetter.ToString();
+                    var letterIndex = ++_mPreviousLetter - 'A'; /* past Z the labels go on AA, AB, ... */
+                    return letterIndex < 26 ? _mPreviousLetter.ToString() : $"{(char)('A' + letterIndex / 26 - 1)}{(char)('A' + letterIndex % 26)}";
 
                 case LegendTypes.Digit:
                     _mPreviousDigit++;
