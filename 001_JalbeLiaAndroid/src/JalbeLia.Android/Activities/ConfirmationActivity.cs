@@ -51,8 +51,8 @@ public class ConfirmationActivity : BaseActivity
 
                 if (headerImageHeight > 3379)
                 {
-                    headerImageWidth = headerImageWidth * 1689 / headerImageHeight;
-                    headerImageHeight = 1689;
+                    headerImageWidth = headerImageWidth * 3379 / headerImageHeight;
+                    headerImageHeight = 3379;
                 }
 
                 _mHeaderImageView?.SetImageBitmap(Bitmap.CreateScaledBitmap(headerImageBitmap, headerImageWidth, headerImageHeight, true));

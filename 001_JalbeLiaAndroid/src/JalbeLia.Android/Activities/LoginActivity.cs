@@ -149,13 +149,13 @@ public class LoginActivity : AndroidX.AppCompat.App.AppCompatActivity
 				if (!ignore.Equals(float.Parse(AppVersion.GetAppVersionInstance().Version ?? "0",CultureInfo.InvariantCulture.NumberFormat)))
 				{
 					var updateAppFragment = new UpdateApp { Cancelable = false };
-					updateAppFragment.Show(SupportFragmentManager, updateAppFragment.Tag);
+					RunOnUiThread(() => updateAppFragment.Show(SupportFragmentManager, updateAppFragment.Tag));
 				}
 			}
 			else
 			{
 				var updateAppFragment = new UpdateApp { Cancelable = false };
-				updateAppFragment.Show(SupportFragmentManager, updateAppFragment.Tag);
+				RunOnUiThread(() => updateAppFragment.Show(SupportFragmentManager, updateAppFragment.Tag));
 			}
 		}
 	}

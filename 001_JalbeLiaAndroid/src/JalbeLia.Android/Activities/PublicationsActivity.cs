@@ -174,6 +174,7 @@ namespace JalbeLia.Droid.Activities
                 JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Error get _mDbSurvey object from DB! publications activity - GetLastDownloadDate");
                 Toast.MakeText(ApplicationContext, JalbeLiaResources.GetStringResource("unsuccessfulSurveyLoadingFromDB"), ToastLength.Long).Show();
                 StartActivity(typeof(SurveysActivity));
+                Finish();
             }
 
             return result;
@@ -211,7 +212,7 @@ namespace JalbeLia.Droid.Activities
                 case "Ok":
                     try
                     {
-                        if (PathsResources.CurrentSurveyImagesPath != null!)
+                        if (PathsResources.CurrentSurveyImagesPath != null! && Directory.Exists(PathsResources.CurrentSurveyImagesPath))
                         {
                             Directory.Delete(PathsResources.CurrentSurveyImagesPath, true);
                         }

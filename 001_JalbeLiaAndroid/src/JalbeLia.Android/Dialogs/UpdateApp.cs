@@ -101,7 +101,7 @@ internal class UpdateApp : DialogFragment
 
     public override void OnResume()
     {
-        if (Resources.GetBoolean(Resource.Boolean.isPhone))
+        if (Resources.GetBoolean(Resource.Boolean.isTablet))
         {
             Dialog.Window.SetLayout((int)(Resources.DisplayMetrics.WidthPixels / Resources.DisplayMetrics.Density), WindowManagerLayoutParams.WrapContent);
         }

@@ -257,6 +257,7 @@ namespace JalbeLia.Droid.Activities
                             else
                             {
                                 ShowToast(saveAnswersInfo, ToastLength.Long);
+                                _mTimer?.Start();
                                 JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Error while inserting an answer object into DB! survey activity - NextSendButtonClick error = " +
                                                        saveAnswersInfo);
                             }
@@ -264,6 +265,7 @@ namespace JalbeLia.Droid.Activities
                         else
                         {
                             ShowToast(JalbeLiaResources.GetStringResource("failedSavePublication"), ToastLength.Long);
+                            _mTimer?.Start();
                             JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile(
                                 "Error while inserting or updating the current publication into DB! survey activity - NextSendButtonClick error = " +
                                 saveCurrentPublicationInfo);
@@ -785,6 +787,7 @@ namespace JalbeLia.Droid.Activities
                     else
                     {
                         ShowToast(saveAnswersInfo, ToastLength.Long);
+                        _mTimer?.Start();
                         JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Error while inserting an answer object into DB! CheckForMultipleSwitchPageRules survey activity = " +
                                                saveAnswersInfo);
 
@@ -793,6 +796,7 @@ namespace JalbeLia.Droid.Activities
                 else
                 {
                     ShowToast(JalbeLiaResources.GetStringResource("failedSavePublication"), ToastLength.Long);
+                    _mTimer?.Start();
                     JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile(
                         "Error while inserting or updating the current publication into DB! CheckForMultipleSwitchPageRules survey activity = " + saveCurrentPublicationInfo);
                 }
@@ -2881,7 +2885,7 @@ namespace JalbeLia.Droid.Activities
 
         private void OnTimedEvent(object sender, ElapsedEventArgs e)
         {
-            _mLastUserInteractionTime += 30;
+            Interlocked.Add(ref _mLastUserInteractionTime, 30);
             if (_mLastUserInteractionTime < 270)
             {
                 return;
@@ -3025,9 +3029,9 @@ namespace JalbeLia.Droid.Activities
                 get => _min;
                 set
                 {
-                    if (Min > Progress)
+                    if (value > Progress)
                     {
-                        Progress = Min;
+                        Progress = value;
                     }
 
                     _min = value;
