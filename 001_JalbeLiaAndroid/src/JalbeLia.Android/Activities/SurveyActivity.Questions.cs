@@ -18,19 +18,19 @@ namespace JalbeLia.Droid.Activities
     // The half of SurveyActivity that builds the question views of a page; the other half reads them back
     public partial class SurveyActivity
     {
-        // Tag of a question layout. The names are the ones the readers use, each reads the type in its comment.
+        // Tag of a question layout: the type of the question it holds.
         // 8 is the tag of the views put before a question layout (QuestionTag.Igonre), so no member may have it.
         private enum QuestionTags
         {
             SingleChoice = QuestionTag.SingleChoice,
             MultiChoice = QuestionTag.MultiChoice,
             Dropdown = QuestionTag.DropDown,
-            SingleChoiceMatrix = QuestionTag.FreeText, // Freetext
-            QuestionDropdownMatrix = QuestionTag.Vas, // VAS
-            QuestionMatrixMultiChoice = QuestionTag.Slider, // Slider
-            SingleChoiceMatrixDropdown = QuestionTag.SingleChoiceMatrix, // SingleChoiceMatrix
-            MultiChoiceMatrixDropdown = QuestionTag.MultiChoiceMatrix, // MultiChoiceMatrix
-            QuestionScheduleMain = QuestionTag.Comment // Comment
+            FreeText = QuestionTag.FreeText,
+            Vas = QuestionTag.Vas,
+            Slider = QuestionTag.Slider,
+            SingleChoiceMatrix = QuestionTag.SingleChoiceMatrix,
+            MultiChoiceMatrix = QuestionTag.MultiChoiceMatrix,
+            Comment = QuestionTag.Comment
         }
 
         private const int IgnoreTag = QuestionTag.Igonre;
@@ -116,7 +116,7 @@ namespace JalbeLia.Droid.Activities
             #region question block
 
             var questionTag = (QuestionTags) QuestionTag.GetQuestionTagAsShort(question.QuestionType);
-            var isVerticalSlider = questionTag == QuestionTags.QuestionMatrixMultiChoice && question.Slider?.Vertical == true;
+            var isVerticalSlider = questionTag == QuestionTags.Slider && question.Slider?.Vertical == true;
 
             var horizontalScrollView = new HorizontalScrollView(this) {Tag = isVerticalSlider};
             horizontalScrollView.SetPadding(0, 0, 0, QuestionsSpacePadding);
@@ -124,7 +124,7 @@ namespace JalbeLia.Droid.Activities
             // Question optional number + question name, design object, question parent
             var questionOptionalNumberQuestionParentLinearLayout = NewLinearLayout(Orientation.Vertical);
 
-            if (questionTag != QuestionTags.QuestionScheduleMain)
+            if (questionTag != QuestionTags.Comment)
             {
                 var questionName = NewTextView(null, QuestionNameTextSize, IgnoreTag);
                 questionName.TextFormatted = HtmlCompat.FromHtml(
@@ -151,21 +151,21 @@ namespace JalbeLia.Droid.Activities
                 case QuestionTags.Dropdown:
                     AddDropdown(questionParentLinearLayout, question);
                     break;
-                case QuestionTags.QuestionDropdownMatrix:
+                case QuestionTags.Vas:
                     AddVas(questionParentLinearLayout, question);
                     break;
-                case QuestionTags.SingleChoiceMatrix:
+                case QuestionTags.FreeText:
                     AddFreetext(questionParentLinearLayout, question);
                     break;
-                case QuestionTags.QuestionMatrixMultiChoice:
+                case QuestionTags.Slider:
                     AddSlider(questionParentLinearLayout, question);
                     break;
-                case QuestionTags.SingleChoiceMatrixDropdown:
-                case QuestionTags.MultiChoiceMatrixDropdown:
+                case QuestionTags.SingleChoiceMatrix:
+                case QuestionTags.MultiChoiceMatrix:
                     AddMatrix(questionParentLinearLayout, question,
-                        questionTag == QuestionTags.SingleChoiceMatrixDropdown);
+                        questionTag == QuestionTags.SingleChoiceMatrix);
                     break;
-                case QuestionTags.QuestionScheduleMain:
+                case QuestionTags.Comment:
                     var commentWebView = new WebView(this)
                     {
                         LayoutParameters = new LinearLayout.LayoutParams(2 * GetEditTextWidth() - 80,
@@ -187,7 +187,7 @@ namespace JalbeLia.Droid.Activities
             }
 
             // The comment block must be the last child of the question layout (read back by SaveCurrentPageAnswers)
-            if (questionTag != QuestionTags.Dropdown && questionTag != QuestionTags.SingleChoiceMatrix &&
+            if (questionTag != QuestionTags.Dropdown && questionTag != QuestionTags.FreeText &&
                 question.Alternatives?.FirstOrDefault(alternative => alternative.IsFreetextAsComment) is { } comment)
             {
                 var commentLinearLayout = NewLinearLayout(Orientation.Vertical);

@@ -113,8 +113,7 @@ namespace JalbeLia.Droid.Activities
                 SupportActionBar.SetDisplayHomeAsUpEnabled(true);
             }
 
-            var progressDialogBuilder = new AlertDialog.Builder(this);
-            _mProgressDialogSurveyActivity = progressDialogBuilder.Create();
+            _mProgressDialogSurveyActivity = new AlertDialog.Builder(this).Create();
             _mProgressDialogSurveyActivity.SetCancelable(false);
             _mProgressDialogSurveyActivity.SetMessage(
                 JalbeLiaResources.GetStringResource("savingAnswersIntoDb"));
@@ -355,7 +354,7 @@ namespace JalbeLia.Droid.Activities
                     {
                         for (var j = 0; j < questionOptionalNumberQuestionParentLinearLayout.ChildCount; j++)
                         {
-                            if (!questionOptionalNumberQuestionParentLinearLayout.GetChildAt(j).Tag.Equals(8))
+                            if (!questionOptionalNumberQuestionParentLinearLayout.GetChildAt(j).Tag.Equals(IgnoreTag))
                             {
                                 questionParentLinearLayout = questionOptionalNumberQuestionParentLinearLayout.GetChildAt(j) as LinearLayout;
                                 break;
@@ -485,7 +484,7 @@ namespace JalbeLia.Droid.Activities
                             }
 
                             break;
-                        case QuestionTags.QuestionDropdownMatrix:
+                        case QuestionTags.Vas:
                             questionTypeText = QuestionType.VAS.ToString();
                             var index = 0;
                             if (questionParentLinearLayout?.GetChildAt(0)?.GetType() == typeof(TextView))
@@ -497,10 +496,10 @@ namespace JalbeLia.Droid.Activities
                             {
                                 for (var j = 0; j < questionOptionLinearLayout.ChildCount; j++)
                                 {
-                                    if (questionOptionLinearLayout.GetChildAt(j) is LinearLayout horizontalLinearLayout)
+                                    if (questionOptionLinearLayout.GetChildAt(j) is LinearLayout alternativeLinearLayout)
                                     {
-                                        if (horizontalLinearLayout.GetChildAt(
-                                                horizontalLinearLayout.ChildCount - 1) is RadioButton
+                                        if (alternativeLinearLayout.GetChildAt(
+                                                alternativeLinearLayout.ChildCount - 1) is RadioButton
                                             questionAlternative)
                                         {
                                             if (questionAlternative.Checked)
@@ -514,24 +513,24 @@ namespace JalbeLia.Droid.Activities
                             }
 
                             break;
-                        case QuestionTags.SingleChoiceMatrix:
+                        case QuestionTags.FreeText:
                         {
                             questionTypeText = QuestionType.Freetext.ToString();
-                            TableLayout singleChoiceMatrixQuestionTableLayout = null;
+                            TableLayout freeTextTableLayout = null;
                             for (var j = 0; j < questionParentLinearLayout.ChildCount; j++)
                             {
                                 if (questionParentLinearLayout.GetChildAt(j).GetType() == typeof(TableLayout))
                                 {
-                                    singleChoiceMatrixQuestionTableLayout = questionParentLinearLayout.GetChildAt(j) as TableLayout;
+                                    freeTextTableLayout = questionParentLinearLayout.GetChildAt(j) as TableLayout;
                                 }
                             }
 
-                            if (singleChoiceMatrixQuestionTableLayout != null)
+                            if (freeTextTableLayout != null)
                             {
-                                var linearLayoutOuterHorizontalScheduleQuestions = new List<Answer>();
-                                for (var k = 0; k < singleChoiceMatrixQuestionTableLayout.ChildCount; k++)
+                                var freeTextAnswers = new List<Answer>();
+                                for (var k = 0; k < freeTextTableLayout.ChildCount; k++)
                                 {
-                                    if (singleChoiceMatrixQuestionTableLayout.GetChildAt(k) is TableRow tableRow)
+                                    if (freeTextTableLayout.GetChildAt(k) is TableRow tableRow)
                                     {
                                         var freeTextMatrixQuestion =
                                             tableRow.GetChildAt(tableRow.ChildCount - 1) as EditText;
@@ -539,51 +538,51 @@ namespace JalbeLia.Droid.Activities
                                             !string.IsNullOrEmpty(freeTextMatrixQuestion.Text) &&
                                             !string.IsNullOrWhiteSpace(freeTextMatrixQuestion.Text))
                                         {
-                                            linearLayoutOuterHorizontalScheduleQuestions.Add(
+                                            freeTextAnswers.Add(
                                                 new Answer(freeTextMatrixQuestion.Id,
                                                     freeTextMatrixQuestion.Text));
                                         }
                                     }
                                 }
 
-                                if (linearLayoutOuterHorizontalScheduleQuestions.Count > 0)
+                                if (freeTextAnswers.Count > 0)
                                 {
                                     questionAnswers.Add(new Question(questionParentLinearLayout.Id, questionTypeText,
-                                        linearLayoutOuterHorizontalScheduleQuestions));
+                                        freeTextAnswers));
                                 }
                             }
                         }
                             break;
-                        case QuestionTags.QuestionMatrixMultiChoice:
+                        case QuestionTags.Slider:
                             questionTypeText = QuestionType.Slider.ToString();
                             if (horizontalScrollView.Tag.Equals(true))
                             {
-                                if (questionParentLinearLayout.GetChildAt(0) is CheckBox multipleMatrixFreeText)
+                                if (questionParentLinearLayout.GetChildAt(0) is CheckBox sliderCheckBox)
                                 {
-                                    if (multipleMatrixFreeText.Checked)
+                                    if (sliderCheckBox.Checked)
                                     {
-                                        var multipleMatrixFreeTextOuter =
+                                        var sliderLinearLayout =
                                             questionParentLinearLayout.GetChildAt(1) as LinearLayout;
-                                        var multipleMatrixFreeTextInner = multipleMatrixFreeTextOuter?.GetChildAt(0) as LinearLayout;
-                                        SeekBar multipleMatrixFreeTextSlider = null;
-                                        if (multipleMatrixFreeTextInner?.GetChildAt(0)?.GetType() == typeof(SeekBar))
+                                        var sliderStepLinearLayout = sliderLinearLayout?.GetChildAt(0) as LinearLayout;
+                                        SeekBar slider = null;
+                                        if (sliderStepLinearLayout?.GetChildAt(0)?.GetType() == typeof(SeekBar))
                                         {
-                                            multipleMatrixFreeTextSlider =
-                                                multipleMatrixFreeTextInner.GetChildAt(0) as SeekBar;
+                                            slider =
+                                                sliderStepLinearLayout.GetChildAt(0) as SeekBar;
                                         }
                                         else
                                         {
-                                            multipleMatrixFreeTextSlider =
-                                                multipleMatrixFreeTextInner?.GetChildAt(1) as SeekBar;
+                                            slider =
+                                                sliderStepLinearLayout?.GetChildAt(1) as SeekBar;
                                         }
 
-                                        if (multipleMatrixFreeTextSlider != null)
+                                        if (slider != null)
                                         {
                                             answers.Add(new Answer("-1",
-                                                CalculateSeekBarProgress(multipleMatrixFreeTextSlider.Id,
-                                                    multipleMatrixFreeTextSlider.Progress,
-                                                    multipleMatrixFreeTextInner.Id,
-                                                    multipleMatrixFreeTextSlider.Tag.Equals(bool.TrueString))
+                                                CalculateSeekBarProgress(slider.Id,
+                                                    slider.Progress,
+                                                    sliderStepLinearLayout.Id,
+                                                    slider.Tag.Equals(bool.TrueString))
                                                     .ToString()));
                                         }
                                     }
@@ -596,48 +595,48 @@ namespace JalbeLia.Droid.Activities
                                     if (questionParentLinearLayout.GetChildAt(j).GetType() == typeof(LinearLayout))
                                     {
                                         if (questionParentLinearLayout.GetChildAt(j) is not LinearLayout
-                                            questionMultipleMatrixOuterLinearLayout)
+                                            sliderLinearLayout)
                                         {
                                             break;
                                         }
 
-                                        if (questionMultipleMatrixOuterLinearLayout
-                                                .GetChildAt(0) is not CheckBox questionAlternativeCheckBox ||
-                                            !questionAlternativeCheckBox.Checked)
+                                        if (sliderLinearLayout
+                                                .GetChildAt(0) is not CheckBox sliderCheckBox ||
+                                            !sliderCheckBox.Checked)
                                         {
                                             break;
                                         }
 
                                         for (var k = 1;
-                                             k < questionMultipleMatrixOuterLinearLayout.ChildCount;
+                                             k < sliderLinearLayout.ChildCount;
                                              k++)
                                         {
-                                            if (questionMultipleMatrixOuterLinearLayout
+                                            if (sliderLinearLayout
                                                     .GetChildAt(k)
                                                     ?.GetType() != typeof(LinearLayout))
                                             {
                                                 continue;
                                             }
 
-                                            if (questionMultipleMatrixOuterLinearLayout
+                                            if (sliderLinearLayout
                                                     .GetChildAt(k) is not LinearLayout
-                                                questionMultipleMatrixInnerLinearLayout)
+                                                sliderStepLinearLayout)
                                             {
                                                 break;
                                             }
 
-                                            if (questionMultipleMatrixInnerLinearLayout
+                                            if (sliderStepLinearLayout
                                                     .GetChildAt(0) is not SeekBar
-                                                multipleMatrixFreeTextSlider)
+                                                slider)
                                             {
                                                 break;
                                             }
 
                                             answers.Add(new Answer("-1",
-                                                CalculateSeekBarProgress(multipleMatrixFreeTextSlider.Id,
-                                                    multipleMatrixFreeTextSlider.Progress,
-                                                    questionMultipleMatrixInnerLinearLayout.Id,
-                                                    multipleMatrixFreeTextSlider.Tag.Equals(bool.TrueString))
+                                                CalculateSeekBarProgress(slider.Id,
+                                                    slider.Progress,
+                                                    sliderStepLinearLayout.Id,
+                                                    slider.Tag.Equals(bool.TrueString))
                                                     .ToString()));
                                             break;
                                         }
@@ -648,32 +647,32 @@ namespace JalbeLia.Droid.Activities
                             }
 
                             break;
-                        case QuestionTags.SingleChoiceMatrixDropdown:
+                        case QuestionTags.SingleChoiceMatrix:
                         {
                             questionTypeText = QuestionType.SingleChoiceMatrix.ToString();
-                            TableLayout singleChoiceMatrixDropDownQuestionTableLayout = null;
+                            TableLayout singleChoiceMatrixTableLayout = null;
                             for (var j = 0; j < questionParentLinearLayout.ChildCount; j++)
                             {
                                 if (questionParentLinearLayout.GetChildAt(j)?.GetType() == typeof(TableLayout))
                                 {
-                                    singleChoiceMatrixDropDownQuestionTableLayout = questionParentLinearLayout.GetChildAt(j) as TableLayout;
+                                    singleChoiceMatrixTableLayout = questionParentLinearLayout.GetChildAt(j) as TableLayout;
                                     break;
                                 }
                             }
 
-                            if (singleChoiceMatrixDropDownQuestionTableLayout != null)
+                            if (singleChoiceMatrixTableLayout != null)
                             {
-                                for (var k = 1; k < singleChoiceMatrixDropDownQuestionTableLayout.ChildCount; k++)
+                                for (var k = 1; k < singleChoiceMatrixTableLayout.ChildCount; k++)
                                 {
-                                    if (singleChoiceMatrixDropDownQuestionTableLayout.GetChildAt(k) is TableRow tableRow)
+                                    if (singleChoiceMatrixTableLayout.GetChildAt(k) is TableRow tableRow)
                                     {
                                         for (var l = 1; l < tableRow.ChildCount; l++)
                                         {
-                                            if (tableRow.GetChildAt(l) is RadioButton dropDownMatrixAlternative &&
-                                                dropDownMatrixAlternative.Checked)
+                                            if (tableRow.GetChildAt(l) is RadioButton matrixAlternative &&
+                                                matrixAlternative.Checked)
                                             {
                                                 answers.Add(new Answer(tableRow.Id,
-                                                    "0#" + dropDownMatrixAlternative.Id.ToString()));
+                                                    "0#" + matrixAlternative.Id.ToString()));
                                                 break;
                                             }
                                         }
@@ -682,34 +681,34 @@ namespace JalbeLia.Droid.Activities
                             }
                         }
                             break;
-                        case QuestionTags.MultiChoiceMatrixDropdown:
+                        case QuestionTags.MultiChoiceMatrix:
                         {
                             questionTypeText = QuestionType.MultiChoiceMatrix.ToString();
-                            TableLayout multiChoiceMatrixDropDownQuestionTableLayout = null;
+                            TableLayout multiChoiceMatrixTableLayout = null;
                             for (var j = 0; j < questionParentLinearLayout.ChildCount; j++)
                             {
                                 if (questionParentLinearLayout.GetChildAt(j).GetType() == typeof(TableLayout))
                                 {
-                                    multiChoiceMatrixDropDownQuestionTableLayout = questionParentLinearLayout.GetChildAt(j) as TableLayout;
+                                    multiChoiceMatrixTableLayout = questionParentLinearLayout.GetChildAt(j) as TableLayout;
                                     break;
                                 }
                             }
 
-                            if (multiChoiceMatrixDropDownQuestionTableLayout != null)
+                            if (multiChoiceMatrixTableLayout != null)
                             {
                                 for (var k = 1;
-                                     k < multiChoiceMatrixDropDownQuestionTableLayout.ChildCount;
+                                     k < multiChoiceMatrixTableLayout.ChildCount;
                                      k++)
                                 {
-                                    if (multiChoiceMatrixDropDownQuestionTableLayout.GetChildAt(k) is TableRow tableRow)
+                                    if (multiChoiceMatrixTableLayout.GetChildAt(k) is TableRow tableRow)
                                     {
                                         for (var l = 1; l < tableRow.ChildCount; l++)
                                         {
-                                            if (tableRow.GetChildAt(l) is CheckBox dropDownMatrixAlternative &&
-                                                dropDownMatrixAlternative.Checked)
+                                            if (tableRow.GetChildAt(l) is CheckBox matrixAlternative &&
+                                                matrixAlternative.Checked)
                                             {
                                                 answers.Add(new Answer(tableRow.Id,
-                                                    "0#" + dropDownMatrixAlternative.Id.ToString()));
+                                                    "0#" + matrixAlternative.Id.ToString()));
                                             }
                                         }
                                     }
@@ -732,8 +731,8 @@ namespace JalbeLia.Droid.Activities
                                     !string.IsNullOrEmpty(questionFreeTextQuestion.Text) &&
                                     !string.IsNullOrWhiteSpace(questionFreeTextQuestion.Text))
                                 {
-                                    if (questionType == QuestionTags.SingleChoiceMatrixDropdown ||
-                                        questionType == QuestionTags.MultiChoiceMatrixDropdown)
+                                    if (questionType == QuestionTags.SingleChoiceMatrix ||
+                                        questionType == QuestionTags.MultiChoiceMatrix)
                                     {
                                         answers.Add(new Answer(questionFreeTextQuestion.Id,
                                             "1#" + questionFreeTextQuestion.Text));
@@ -805,18 +804,18 @@ namespace JalbeLia.Droid.Activities
             }
             else
             {
-                var multipleMatchFound = false;
+                var multipleMissMatchFound = false;
                 if (_mDbSurvey.Pages[_mCurrentPageIndex].MultipleSwitchPageRules != null &&
                     _mDbSurvey.Pages[_mCurrentPageIndex].MultipleSwitchPageRules.Count > 0)
                 {
                     for (var i = 0; i < _mDbSurvey.Pages[_mCurrentPageIndex].MultipleSwitchPageRules.Count; i++)
                     {
-                        if (multipleMatchFound)
+                        if (multipleMissMatchFound)
                         {
                             if (_mDbSurvey.Pages[_mCurrentPageIndex].MultipleSwitchPageRules[i].Condition !=
                                 ConditionTag.AND.ToString())
                             {
-                                multipleMatchFound = false;
+                                multipleMissMatchFound = false;
                                 i--;
                             }
                         }
@@ -874,12 +873,12 @@ namespace JalbeLia.Droid.Activities
 
                                                         if (missMatch)
                                                         {
-                                                            multipleMatchFound = true;
+                                                            multipleMissMatchFound = true;
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        multipleMatchFound = true;
+                                                        multipleMissMatchFound = true;
                                                     }
                                                 }
                                                 else if (multipleSwitchPageRule.MatrixAlternatives != null &&
@@ -920,12 +919,12 @@ namespace JalbeLia.Droid.Activities
 
                                                         if (missMatch)
                                                         {
-                                                            multipleMatchFound = true;
+                                                            multipleMissMatchFound = true;
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        multipleMatchFound = true;
+                                                        multipleMissMatchFound = true;
                                                     }
                                                 }
                                                 else if (multipleSwitchPageRule.FreetextAlternatives != null &&
@@ -965,12 +964,12 @@ namespace JalbeLia.Droid.Activities
 
                                                         if (missMatch)
                                                         {
-                                                            multipleMatchFound = true;
+                                                            multipleMissMatchFound = true;
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        multipleMatchFound = true;
+                                                        multipleMissMatchFound = true;
                                                     }
                                                 }
                                                 else if (multipleSwitchPageRule.SliderInterval != null &&
@@ -1015,12 +1014,12 @@ namespace JalbeLia.Droid.Activities
 
                                                         if (missMatch)
                                                         {
-                                                            multipleMatchFound = true;
+                                                            multipleMissMatchFound = true;
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        multipleMatchFound = true;
+                                                        multipleMissMatchFound = true;
                                                     }
                                                 }
                                             }
@@ -1034,17 +1033,17 @@ namespace JalbeLia.Droid.Activities
 
                                     if (matchNotFound)
                                     {
-                                        multipleMatchFound = true;
+                                        multipleMissMatchFound = true;
                                     }
                                 }
                                 else
                                 {
-                                    multipleMatchFound = true;
+                                    multipleMissMatchFound = true;
                                 }
                             }
                             else
                             {
-                                multipleMatchFound = true;
+                                multipleMissMatchFound = true;
                             }
 
                             if (_mDbSurvey == null)
@@ -1055,7 +1054,7 @@ namespace JalbeLia.Droid.Activities
                             if (i + 1 < _mDbSurvey.Pages[_mCurrentPageIndex].MultipleSwitchPageRules.Count)
                             {
                                 if (_mDbSurvey.Pages[_mCurrentPageIndex].MultipleSwitchPageRules[i + 1].Condition ==
-                                    ConditionTag.OR.ToString() && !multipleMatchFound)
+                                    ConditionTag.OR.ToString() && !multipleMissMatchFound)
                                 {
                                     break;
                                 }
@@ -1064,7 +1063,7 @@ namespace JalbeLia.Droid.Activities
                     }
                 }
 
-                if (!multipleMatchFound)
+                if (!multipleMissMatchFound)
                 {
                     return;
                 }
@@ -1724,7 +1723,7 @@ namespace JalbeLia.Droid.Activities
                                         // Count how many answers are valid for the current alternative
                                         var alternativeId = _mDbSurvey.Pages[_mCurrentPageIndex].Questions[i].Alternatives[j].Id;
                                         var numberOfValidAnswersPerAlternative = 0;
-                                        var numberOfValidAnswersPerAlternativeList = new List<int>();
+                                        var validAnswerIdsPerAlternative = new List<int>();
                                         for (var k = 0; k < currentQuestionsList[questionIndex].Answers.Count; k++)
                                         {
                                             if (alternativeId == currentQuestionsList[questionIndex].Answers[k].AlternativId)
@@ -1733,7 +1732,7 @@ namespace JalbeLia.Droid.Activities
                                                 if (int.TryParse(currentQuestionsList[questionIndex].Answers[k].Text.Remove(0, 2),
                                                         out var answerId))
                                                 {
-                                                    numberOfValidAnswersPerAlternativeList.Add(answerId);
+                                                    validAnswerIdsPerAlternative.Add(answerId);
                                                 }
                                             }
                                         }
@@ -1749,7 +1748,7 @@ namespace JalbeLia.Droid.Activities
                                             if (exclusiveAlternativeIds.Count > 0)
                                             {
                                                 if (exclusiveAlternativeIds.IndexOf(
-                                                        numberOfValidAnswersPerAlternativeList[0]) !=
+                                                        validAnswerIdsPerAlternative[0]) !=
                                                     -1)
                                                 {
                                                     continue;
@@ -1931,9 +1930,7 @@ namespace JalbeLia.Droid.Activities
                 return true;
             }
 
-            var regularExpressionFullMatch = text ?? "";
-
-            return System.Text.RegularExpressions.Regex.IsMatch(regularExpressionFullMatch, regularExpression);
+            return System.Text.RegularExpressions.Regex.IsMatch(text ?? "", regularExpression);
         }
 
         private void AddQuestionsLinearLayoutToPagesLinearLayoutsList()
@@ -2152,7 +2149,7 @@ namespace JalbeLia.Droid.Activities
                 {
                     for (var j = 0; j < questionOptionalNumberParentLinearLayout.ChildCount; j++)
                     {
-                        if (!questionOptionalNumberParentLinearLayout.GetChildAt(j).Tag.Equals(8))
+                        if (!questionOptionalNumberParentLinearLayout.GetChildAt(j).Tag.Equals(IgnoreTag))
                         {
                             questionParentLinearLayout = questionOptionalNumberParentLinearLayout.GetChildAt(j) as LinearLayout;
                             break;
@@ -2166,26 +2163,26 @@ namespace JalbeLia.Droid.Activities
                     continue;
                 }
 
-                if ((QuestionTags) (int) questionParentLinearLayout.Tag != QuestionTags.QuestionScheduleMain)
+                if ((QuestionTags) (int) questionParentLinearLayout.Tag != QuestionTags.Comment)
                 {
                     continue;
                 }
 
                 if (questionParentLinearLayout.GetChildAt(0) is not WebView
-                    scheduleQuestionVerticalWebView)
+                    commentWebView)
                 {
                     continue;
                 }
 
 
-                if (scheduleQuestionVerticalWebView.LayoutParameters is not LinearLayout.LayoutParams
-                    scheduleQuestionVerticalWebViewLinearLayoutParams)
+                if (commentWebView.LayoutParameters is not LinearLayout.LayoutParams
+                    commentWebViewLayoutParams)
                 {
                     continue;
                 }
 
-                scheduleQuestionVerticalWebViewLinearLayoutParams.Width = 2 * GetEditTextWidth() - 80;
-                scheduleQuestionVerticalWebViewLinearLayoutParams.Height = ViewGroup.LayoutParams.WrapContent;
+                commentWebViewLayoutParams.Width = 2 * GetEditTextWidth() - 80;
+                commentWebViewLayoutParams.Height = ViewGroup.LayoutParams.WrapContent;
             }
 
             base.OnConfigurationChanged(newConfig);
@@ -2321,16 +2318,16 @@ namespace JalbeLia.Droid.Activities
                 return;
             }
 
-            if (parentLinearLayoutSecond.GetChildAt(1) is not RelativeLayout parentLinearLayoutThree)
+            if (parentLinearLayoutSecond.GetChildAt(1) is not RelativeLayout sliderImageValueRelativeLayout)
             {
                 return;
             }
 
-            for (var i = 0; i < parentLinearLayoutThree.ChildCount; i++)
+            for (var i = 0; i < sliderImageValueRelativeLayout.ChildCount; i++)
             {
-                if (parentLinearLayoutThree.GetChildAt(i).GetType() == typeof(ImageView))
+                if (sliderImageValueRelativeLayout.GetChildAt(i).GetType() == typeof(ImageView))
                 {
-                    if (parentLinearLayoutThree.GetChildAt(i) is not ImageView sliderImageView)
+                    if (sliderImageValueRelativeLayout.GetChildAt(i) is not ImageView sliderImageView)
                     {
                         continue;
                     }
@@ -2366,10 +2363,10 @@ namespace JalbeLia.Droid.Activities
                         sliderImageView.SetImageResource(-1);
                     }
                 }
-                else if (parentLinearLayoutThree.GetChildAt(i).GetType() == typeof(EditText) &&
-                         parentLinearLayoutThree.GetChildAt(i).Tag.Equals(true))
+                else if (sliderImageValueRelativeLayout.GetChildAt(i).GetType() == typeof(EditText) &&
+                         sliderImageValueRelativeLayout.GetChildAt(i).Tag.Equals(true))
                 {
-                    if (parentLinearLayoutThree.GetChildAt(i) is not EditText sliderValue)
+                    if (sliderImageValueRelativeLayout.GetChildAt(i) is not EditText sliderValue)
                     {
                         continue;
                     }
@@ -2493,20 +2490,20 @@ namespace JalbeLia.Droid.Activities
 
         private void VasQuestionAlternativeClick(object sender, EventArgs e)
         {
-            if (sender is ImageView highImageView)
+            if (sender is ImageView alternativeImageView)
             {
-                if (highImageView.Parent is LinearLayout highLinearLayout)
+                if (alternativeImageView.Parent is LinearLayout parentLinearLayout)
                 {
-                    sender = highLinearLayout.GetChildAt(highLinearLayout.ChildCount - 1);
+                    sender = parentLinearLayout.GetChildAt(parentLinearLayout.ChildCount - 1);
                 }
             }
             else
             {
-                if (sender is TextView highTextView)
+                if (sender is TextView alternativeName)
                 {
-                    if (highTextView.Parent is LinearLayout highLinearLayout)
+                    if (alternativeName.Parent is LinearLayout parentLinearLayout)
                     {
-                        sender = highLinearLayout.GetChildAt(highLinearLayout.ChildCount - 1);
+                        sender = parentLinearLayout.GetChildAt(parentLinearLayout.ChildCount - 1);
                     }
                 }
             }
@@ -2517,27 +2514,27 @@ namespace JalbeLia.Droid.Activities
                 return;
             }
 
-            if (questionAlternative.Parent is not LinearLayout alternativeLinearLayoutHorizontal)
+            if (questionAlternative.Parent is not LinearLayout alternativeLinearLayout)
             {
                 return;
             }
 
-            if (alternativeLinearLayoutHorizontal.Parent is not LinearLayout alternativeLinearLayoutVertical)
+            if (alternativeLinearLayout.Parent is not LinearLayout questionOptionLinearLayout)
             {
                 return;
             }
 
             if (questionAlternative.Tag.Equals(false))
             {
-                for (var i = 0; i < alternativeLinearLayoutVertical.ChildCount; i++)
+                for (var i = 0; i < questionOptionLinearLayout.ChildCount; i++)
                 {
-                    if (alternativeLinearLayoutVertical.GetChildAt(i) is not LinearLayout
-                        parentAlternativeLinearLayoutHorizontal)
+                    if (questionOptionLinearLayout.GetChildAt(i) is not LinearLayout
+                        eachAlternativeLinearLayout)
                     {
                         continue;
                     }
 
-                    if (parentAlternativeLinearLayoutHorizontal.GetChildAt(parentAlternativeLinearLayoutHorizontal
+                    if (eachAlternativeLinearLayout.GetChildAt(eachAlternativeLinearLayout
                             .ChildCount - 1) is not RadioButton alternative)
                     {
                         continue;
