@@ -89,9 +89,9 @@ public class LoginActivity : AndroidX.AppCompat.App.AppCompatActivity
 		//footer
 		_mTextViewFooterLoginActivity.SetText(HtmlCompat.FromHtml(JalbeLiaResources.GetStringResource($"footerText").Replace("YYYY", Data.Classes.DateTime.GetYear()),HtmlCompat.FromHtmlModeLegacy), TextView.BufferType.Spannable);
 		//change text size depending on phone of tablet
-		bool boolean = Resources.GetBoolean(Resource.Boolean.isTablet);
+		bool isTablet = Resources.GetBoolean(Resource.Boolean.isTablet);
 		var textSize = _mButtonLoginLoginActivity.TextSize;
-		switch (boolean)
+		switch (isTablet)
 		{
 			case true:
 			{

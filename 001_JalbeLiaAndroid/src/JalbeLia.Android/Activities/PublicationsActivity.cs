@@ -254,9 +254,9 @@ namespace JalbeLia.Droid.Activities
         {
             _mProgressDialogPublicationsActivity?.Show();
 
-            var jHostFirstCheckResult = await ApiFunctions.IsApiReachable();
+            var isApiReachableResult = await ApiFunctions.IsApiReachable();
 
-            switch (jHostFirstCheckResult)
+            switch (isApiReachableResult)
             {
                 case ApiFunctions.ApiResultsType.Ok:
                     {
@@ -649,7 +649,7 @@ namespace JalbeLia.Droid.Activities
             if (mainLayoutPublicationsActivity == null!)
                 return;
 
-            var snack = Snackbar.Make(mainLayoutPublicationsActivity, message, (int)BaseTransientBottomBar.LengthLong);
+            var snack = Snackbar.Make(mainLayoutPublicationsActivity, message, BaseTransientBottomBar.LengthLong);
             snack.View.SetBackgroundColor(new Color(ContextCompat.GetColor(this, Resource.Color.principalTextColor)));
             snack.SetActionTextColor(ContextCompat.GetColor(this, Resource.Color.principalBackgroundColor));
 

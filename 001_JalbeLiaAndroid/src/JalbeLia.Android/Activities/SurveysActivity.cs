@@ -59,8 +59,7 @@ namespace JalbeLia.Droid.Activities
 
         private async void SwipeRefreshLayoutSurveysActivityRefresh(object sender, EventArgs e)
         {
-            var swipeRefreshLayoutSurveysActivity = _mSwipeRefreshLayoutSurveysActivity;
-            swipeRefreshLayoutSurveysActivity.Refreshing = await ConnectAndGetSurveysInfoList();
+            _mSwipeRefreshLayoutSurveysActivity.Refreshing = await ConnectAndGetSurveysInfoList();
         }
 
         private async Task<bool> ConnectAndGetSurveysInfoList()
@@ -131,8 +130,7 @@ namespace JalbeLia.Droid.Activities
         {
             base.OnResume();
             _mSwipeRefreshLayoutSurveysActivity.Refreshing = true;
-            var swipeRefreshLayoutSurveysActivity = _mSwipeRefreshLayoutSurveysActivity;
-            swipeRefreshLayoutSurveysActivity.Refreshing = await ConnectAndGetSurveysInfoList();
+            _mSwipeRefreshLayoutSurveysActivity.Refreshing = await ConnectAndGetSurveysInfoList();
         }
 
         public override bool OnCreateOptionsMenu(IMenu menu)
@@ -209,8 +207,7 @@ namespace JalbeLia.Droid.Activities
             var snackbarLayout = FindViewById<LinearLayout>(Resource.Id.surveys_activity_linearLayout_main);
             if (snackbarLayout == null) return;
             var snackbar = Snackbar.Make(snackbarLayout, message, Snackbar.LengthLong);
-            var snackbarView = snackbar.View;
-            snackbarView.SetBackgroundColor(new Color(ContextCompat.GetColor(this, Resource.Color.jalbeLiaActivityIndicatorStyle)));
+            snackbar.View.SetBackgroundColor(new Color(ContextCompat.GetColor(this, Resource.Color.jalbeLiaActivityIndicatorStyle)));
             snackbar.SetActionTextColor(ContextCompat.GetColor(this, Resource.Color.jalbeLiaAppForceAccentColor));
             if (Resources != null)
             {

@@ -45,15 +45,15 @@ public class RecycleViewAdapter : RecyclerView.Adapter
                     switch (SurveysInfo.SurveysInfoList[position].Status)
                     {
                         // N/A
-                        case 0:
+                        case (int)JalbeLiaResources.SurveyInfoStatus.Downloaded:
                             surveysActivityHolder.ImageViewSurveyInfoStatus.SetImageResource(Resource.Drawable.circle_orange_24);
                             break;
                         // Opened
-                        case -1:
+                        case (int)JalbeLiaResources.SurveyInfoStatus.OnlyLocal:
                             surveysActivityHolder.ImageViewSurveyInfoStatus.SetImageResource(Resource.Drawable.circle_green_24);
                             break;
                         // Closed
-                        case 1:
+                        case (int)JalbeLiaResources.SurveyInfoStatus.NotDownloaded:
                             surveysActivityHolder.ImageViewSurveyInfoStatus.SetImageResource(Resource.Drawable.circle_red_24);
                             break;
                     }

@@ -6,13 +6,13 @@ public static class CustomColor
     {
         var rnd = new Random();
 
-        var r = rnd.Next(256);
-        var green = rnd.Next(r, 256);
-        r = rnd.Next(256);
-        var blue = rnd.Next(r, 256);
-        r = rnd.Next(256);
-        var white = rnd.Next(r, 256);
+        var min = rnd.Next(256);
+        var red = rnd.Next(min, 256);
+        min = rnd.Next(256);
+        var green = rnd.Next(min, 256);
+        min = rnd.Next(256);
+        var blue = rnd.Next(min, 256);
 
-        return global::Android.Graphics.Color.Rgb(green, blue, white);
+        return global::Android.Graphics.Color.Rgb(red, green, blue);
     }
 }

@@ -78,7 +78,7 @@ namespace JalbeLia.Droid.Dialogs
             _mTextViewPublicationNamePublication!.Text = JalbeLiaResources.GetStringResource("textViewPublicationNameText") + Publications.PublicationsList[IndexResources.PublicationIndex].Name;
             _mTextViewPublicationNrOfAnswersPublication!.Text = GetPublicationNrOfAnswers();
             _mTextViewPinCodeTextPublication!.Text = JalbeLiaResources.GetStringResource("textViewPinCodeText");
-            if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status == 1)
+            if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status == (int)JalbeLiaResources.SurveyInfoStatus.NotDownloaded)
                 _mTextViewSurveyNotDownloadedTextPublication!.Text = JalbeLiaResources.GetStringResource("pinCodeSurveyNotDownloadedText");
             else
                 _mTextViewSurveyNotDownloadedTextPublication!.Visibility = ViewStates.Gone;
@@ -90,7 +90,7 @@ namespace JalbeLia.Droid.Dialogs
             _mSharedPreferencesEditor = _mSharedPreferences?.Edit();
             _mEditTextPinCodePublication!.Text = _mSharedPreferences?.GetString(_mPinCodeSharedPreferences, ""); // Read back the saved pincode
             _mEditTextPinCodePublication.RequestFocus();
-            if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status == 1)
+            if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status == (int)JalbeLiaResources.SurveyInfoStatus.NotDownloaded)
             {
                 _mButtonStartAnsweringPublication!.Enabled = false;
                 _mButtonStartAnsweringPublication.Background = ContextCompat.GetDrawable(Application.Context, Resource.Color.buttonDisabledBg);
@@ -246,11 +246,11 @@ namespace JalbeLia.Droid.Dialogs
         {
             if (Publications.PublicationsList[IndexResources.PublicationIndex].Status)
             {
-                var deleteSurveyDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Publication, Publications.PublicationsList[IndexResources.PublicationIndex]); // We want to delete the saved publication
-                if (deleteSurveyDbResult != DbFunctions.DbResultTypes.DeleteSuccessful.ToString())
+                var deletePublicationDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Publication, Publications.PublicationsList[IndexResources.PublicationIndex]); // We want to delete the saved publication
+                if (deletePublicationDbResult != DbFunctions.DbResultTypes.DeleteSuccessful.ToString())
                 {
-                    ShowToast(deleteSurveyDbResult);
-                    JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Error while deleting saved publication after uploading its answer publication dialog error= " + deleteSurveyDbResult);
+                    ShowToast(deletePublicationDbResult);
+                    JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Error while deleting saved publication after uploading its answer publication dialog error= " + deletePublicationDbResult);
                 }
             }
             
@@ -263,12 +263,12 @@ namespace JalbeLia.Droid.Dialogs
         private async Task<string> UploadLocalPublication()
         {
             var uploadLocalPublicationResult = await ApiFunctions.UploadLocalPublication();
-            string deleteSurveyDbResult;
+            string deletePublicationDbResult;
             switch (uploadLocalPublicationResult)
             {
                 case "Ok":
-                    deleteSurveyDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Publication, Publications.PublicationsList[IndexResources.PublicationIndex]); // Because a represent a local survey with local publication which submitted successfully we delete its publication
-                    if (deleteSurveyDbResult == DbFunctions.DbResultTypes.DeleteSuccessful.ToString())
+                    deletePublicationDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Publication, Publications.PublicationsList[IndexResources.PublicationIndex]); // Because a represent a local survey with local publication which submitted successfully we delete its publication
+                    if (deletePublicationDbResult == DbFunctions.DbResultTypes.DeleteSuccessful.ToString())
                     {
                         ShowToast(JalbeLiaResources.GetStringResource("deleteSurveyPublicationSuccessful"));
                         return ApiFunctions.ApiResultsType.Ok.ToString();
@@ -284,45 +284,45 @@ namespace JalbeLia.Droid.Dialogs
                     return JalbeLiaResources.GetStringResource(uploadLocalPublicationResult);
             }
             
-            if (deleteSurveyDbResult == DbFunctions.DbResultTypes.DeleteUnsuccessful.ToString())
+            if (deletePublicationDbResult == DbFunctions.DbResultTypes.DeleteUnsuccessful.ToString())
             {
                 ShowToast(JalbeLiaResources.GetStringResource("deleteSurveyPublicationUnsuccessful"));
                 return DbFunctions.DbResultTypes.DeleteUnsuccessful.ToString();
             }
             
-            if (deleteSurveyDbResult == DbFunctions.DbResultTypes.ItemDeletedFromManyRecords.ToString())
+            if (deletePublicationDbResult == DbFunctions.DbResultTypes.ItemDeletedFromManyRecords.ToString())
             {
                 ShowToast(JalbeLiaResources.GetStringResource("publicationObjectDeletedfromManyRecords"));
                 JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("The publication object has been removed from many records in the DB! publication dialog - UploadLocalPublication");
                 return ApiFunctions.ApiResultsType.Ok.ToString();
             }
             
-            if (deleteSurveyDbResult == DbFunctions.DbResultTypes.ItemNotFoundToDelete.ToString())
+            if (deletePublicationDbResult == DbFunctions.DbResultTypes.ItemNotFoundToDelete.ToString())
             {
                 ShowToast(JalbeLiaResources.GetStringResource("publicationObjectNotFoundToDelete"));
                 JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("There is no publication object in the DB to delete! publication dialog - UploadLocalPublication");
                 return ApiFunctions.ApiResultsType.Ok.ToString();
             }
 
-            JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("An error happened while deleting a publication publication dialog - UploadLocalPublication error = " + deleteSurveyDbResult);
-            return deleteSurveyDbResult;
+            JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("An error happened while deleting a publication publication dialog - UploadLocalPublication error = " + deletePublicationDbResult);
+            return deletePublicationDbResult;
         }
         
         private async Task UploadDeletedSurveyPublicationAnswers(bool isDeletedSurvey)
         {
-            if (DbFunctions.GetAll(DbFunctions.DbTypes.Respondent, Publications.PublicationsList[IndexResources.PublicationIndex].Id, true) is not List<DbRespondent> respondentObject1) 
+            if (DbFunctions.GetAll(DbFunctions.DbTypes.Respondent, Publications.PublicationsList[IndexResources.PublicationIndex].Id, true) is not List<DbRespondent> respondents) 
             {
                 ShowToast(JalbeLiaResources.GetStringResource("failedToGetPublicationAnswers"));
                 JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("Failed to get a publication answers from DB! publication dialog");
                 return;
             }
-            if (respondentObject1.Count == 0)
+            if (respondents.Count == 0)
             {
                 ShowToast(JalbeLiaResources.GetStringResource("noAnswersInDbToUpload"));
                 JalbeLiaLogFile.JalbeLiaLogFile.SaveToJalbeLiaLogFile("No answers in DB to upload! publication dialog");
                 return;
             }
-            var localAnswers = new Answers(respondentObject1);
+            var localAnswers = new Answers(respondents);
             string uploadAnswers = isDeletedSurvey ? await ApiFunctions.UploadDeletedSurvey(localAnswers) : await ApiFunctions.UploadSurveyAnswers(localAnswers); // If we want to upload the deleted survey or publication answers sheet
             switch (uploadAnswers)
             {
@@ -354,9 +354,9 @@ namespace JalbeLia.Droid.Dialogs
                     var upNotFoundNrCounter = 0;
                     if (UploadSurveyAnswersResult.GetUploadSurveyAnswersResultInstance().Failed.Count == 0)
                     {
-                        for (var j = 0; j < respondentObject1.Count; j++)
+                        for (var j = 0; j < respondents.Count; j++)
                         {
-                            string deleteAnswersSheetDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Respondent, respondentObject1[j]); // We want to delete a sent answers sheet
+                            string deleteAnswersSheetDbResult = DbFunctions.Delete(DbFunctions.DbTypes.Respondent, respondents[j]); // We want to delete a sent answers sheet
                             if (deleteAnswersSheetDbResult != DbFunctions.DbResultTypes.DeleteSuccessful.ToString())
                             {
                                 if (deleteAnswersSheetDbResult == DbFunctions.DbResultTypes.DeleteUnsuccessful.ToString())
