@@ -10,23 +10,23 @@ public static class DbFunctions
     private static SQLiteConnection? _mSqLiteConnectionPublications;
     private static SQLiteConnection? _mSqLiteConnectionSurveys;
     private static SQLiteConnection? _mSqLiteConnectionRespondents;
-    private const string SurveysInfoTableName = "SurveysInfo.db";
-    private const string PublicationsTableName = "Publications.db";
-    private const string SurveysTableName = "Surveys.db";
-    private const string RespondentsTableName = "Respondents.db";
+    private const string SurveysInfoDbFileName = "SurveysInfo.db";
+    private const string PublicationsDbFileName = "Publications.db";
+    private const string SurveysDbFileName = "Surveys.db";
+    private const string RespondentsDbFileName = "Respondents.db";
 
     public static void CreateTables(string path)
     {
-        _mSqLiteConnectionSurveysInfo = new SQLiteConnection(path + SurveysInfoTableName);
+        _mSqLiteConnectionSurveysInfo = new SQLiteConnection(path + SurveysInfoDbFileName);
         _mSqLiteConnectionSurveysInfo.CreateTable<DbSurveyInfo>();
 
-        _mSqLiteConnectionPublications = new SQLiteConnection(path + PublicationsTableName);
+        _mSqLiteConnectionPublications = new SQLiteConnection(path + PublicationsDbFileName);
         _mSqLiteConnectionPublications.CreateTable<DbPublication>();
 
-        _mSqLiteConnectionSurveys = new SQLiteConnection(path + SurveysTableName);
+        _mSqLiteConnectionSurveys = new SQLiteConnection(path + SurveysDbFileName);
         _mSqLiteConnectionSurveys.CreateTable<DbSurvey>();
 
-        _mSqLiteConnectionRespondents = new SQLiteConnection(path + RespondentsTableName);
+        _mSqLiteConnectionRespondents = new SQLiteConnection(path + RespondentsDbFileName);
         _mSqLiteConnectionRespondents.CreateTable<DbRespondent>();
     }
     public static string InsertOrUpdate(DbTypes dbType, object? data)
@@ -219,12 +219,12 @@ public static class DbFunctions
                                         e.UserPublicId == userId)?.ToList();
                     }
 
-                    var respondent = _mSqLiteConnectionRespondents?
+                    var respondents = _mSqLiteConnectionRespondents?
                         .Table<DbRespondent>()
                         .Where(e => e.SurveyId == surveyId && 
                                     e.PublicationId == publicationId &&
                                     e.UserPublicId == userId);
-                    return returnList ? respondent?.ToList() : respondent?.ToList().Count;
+                    return returnList ? respondents?.ToList() : respondents?.ToList().Count;
                 }
                 default:
                     return null;

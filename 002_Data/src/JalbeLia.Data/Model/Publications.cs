@@ -122,7 +122,7 @@ public static class Publications
 
 	public static string? GetLastDownloadDate()
 	{
-		if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status != 1)
+		if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status != (int)JalbeLiaResources.SurveyInfoStatus.NotDownloaded)
 		{
 			var dbSurvey = GetCurrentDbSurveyInstance();
 			if (dbSurvey == null)
@@ -135,9 +135,9 @@ public static class Publications
 
 	public static bool EnableDownloadButton()
 	{
-		if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status != -1)
+		if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status != (int)JalbeLiaResources.SurveyInfoStatus.OnlyLocal)
 		{
-			if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status == 1)
+			if (SurveysInfo.SurveysInfoList[IndexResources.SurveyIndex].Status == (int)JalbeLiaResources.SurveyInfoStatus.NotDownloaded)
 				return true;
 			var dbSurvey = GetCurrentDbSurveyInstance();
 			if (dbSurvey == null)

@@ -49,15 +49,15 @@ public class Survey
 					continue;
 				for (var j = 0; j < (questionsList?.Count ?? -1); j++)
 				{
-					var questionsListType = questionsList?[j].QuestionType;
-					if (questionsListType != null)
+					var questionType = questionsList?[j].QuestionType;
+					if (questionType != null)
 					{
-						switch (questionsListType.Length)
+						switch (questionType)
 						{
-							case 18 when questionsListType == "SingleChoiceMatrix":
-							case 17 when questionsListType == "MultiChoiceMatrix":
-							case 12 when questionsListType == "SingleChoice":
-							case 11 when questionsListType == "MultiChoice":
+							case "SingleChoiceMatrix":
+							case "MultiChoiceMatrix":
+							case "SingleChoice":
+							case "MultiChoice":
 								if (questionsList?[j].QuestionMode == QuestionMode.ShowBoxAndText.ToString())
 									break;
 								for (var alternativeOption = 0;
@@ -74,15 +74,15 @@ public class Survey
 								}
 
 								break;
-							case 5 when questionsListType == "Image":
+							case "Image":
 								if (string.IsNullOrEmpty(questionsList?[j].ImageUrl))
 									break;
-								var imageUrl5 = questionsList?[j].ImageUrl;
-								if (imageUrl5 != null)
-									imagesUrlIds.Add(new KeyValuePair<string, string>(imageUrl5,
+								var questionImageUrl = questionsList?[j].ImageUrl;
+								if (questionImageUrl != null)
+									imagesUrlIds.Add(new KeyValuePair<string, string>(questionImageUrl,
 										questionsList?[j].Id.ToString()));
 								break;
-							case 3 when questionsListType == "VAS":
+							case "VAS":
 								if (questionsList?[j].QuestionMode == QuestionMode.ShowBoxAndText.ToString() ||
 								    questionsList?[j].QuestionMode == QuestionMode.ShowBox.ToString())
 									break;
@@ -112,15 +112,15 @@ public class Survey
 								{
 									if (string.IsNullOrEmpty(questionsList[j].Alternatives[alternativeOption].ImageUrl))
 										continue;
-									var imageUrl6 = questionsList[j].Alternatives[alternativeOption].ImageUrl;
-									if (imageUrl6 != null)
+									var alternativeImageUrl = questionsList[j].Alternatives[alternativeOption].ImageUrl;
+									if (alternativeImageUrl != null)
 										imagesUrlIds.Add(new KeyValuePair<string,
-											string>(imageUrl6,
+											string>(alternativeImageUrl,
 											questionsList[j].Alternatives[alternativeOption].Id.ToString()));
 								}
 
 								break;
-							case 6 when questionsListType == "Slider":
+							case "Slider":
 								var slider = questionsList?[j].Slider;
 								if (slider == null || slider.Images == null)
 									break;
@@ -139,7 +139,7 @@ public class Survey
 								}
 
 								break;
-							case 7 when questionsListType == "Comment":
+							case "Comment":
 								if (!string.IsNullOrEmpty(questionsList?[j].Name))
 								{
 									var imagePattern = "<img[^>]*?src\\s*=\\s*[\"']?([^'\" >]+?)[ '\"][^>]*?>";
@@ -195,27 +195,27 @@ public class Survey
 				var questionsList = Pages[i].Questions;
 				if (questionsList != null)
 				{
-					foreach (var questionArray in questionsList)
+					foreach (var question in questionsList)
 					{
-						for (var j = 0; j < questionArray.Alternatives.Count; j++)
+						for (var j = 0; j < question.Alternatives.Count; j++)
 						{
-							if (!string.IsNullOrEmpty(questionArray.Alternatives[j].Name))
-								questionArray.Alternatives[j].Name =
-									WebUtility.HtmlDecode(questionArray.Alternatives[j].Name);
+							if (!string.IsNullOrEmpty(question.Alternatives[j].Name))
+								question.Alternatives[j].Name =
+									WebUtility.HtmlDecode(question.Alternatives[j].Name);
 						}
 
-						if (!string.IsNullOrEmpty(questionArray.LeftFlag))
-							questionArray.LeftFlag = WebUtility.HtmlDecode(questionArray.LeftFlag);
+						if (!string.IsNullOrEmpty(question.LeftFlag))
+							question.LeftFlag = WebUtility.HtmlDecode(question.LeftFlag);
 
-						if (!string.IsNullOrEmpty(questionArray.RightFlag))
-							questionArray.RightFlag = WebUtility.HtmlDecode(questionArray.RightFlag);
+						if (!string.IsNullOrEmpty(question.RightFlag))
+							question.RightFlag = WebUtility.HtmlDecode(question.RightFlag);
 
-						if (!string.IsNullOrEmpty(questionArray.DefaultDropDownText))
-							questionArray.DefaultDropDownText =
-								WebUtility.HtmlDecode(questionArray.DefaultDropDownText);
+						if (!string.IsNullOrEmpty(question.DefaultDropDownText))
+							question.DefaultDropDownText =
+								WebUtility.HtmlDecode(question.DefaultDropDownText);
 
-						if (!string.IsNullOrEmpty(questionArray.Name))
-							questionArray.Name = WebUtility.HtmlDecode(questionArray.Name);
+						if (!string.IsNullOrEmpty(question.Name))
+							question.Name = WebUtility.HtmlDecode(question.Name);
 					}
 				}
 			}

@@ -70,12 +70,11 @@ namespace JalbeLia.Data.Model
             {
                 for (var index = 0; index < SurveysInfoList.Count; index++)
                 {
-                    var t = SurveysInfoList[index];
-                    if (dbList[i].ToBeKey == User.GetUserInstance().PublicId + t.PublicId)
+                    if (dbList[i].ToBeKey == User.GetUserInstance().PublicId + SurveysInfoList[index].PublicId)
                     {
-                        if (dbList[i].Status == -1)
+                        if (dbList[i].Status == (int)JalbeLiaResources.SurveyInfoStatus.OnlyLocal)
                         {
-                            SurveysInfoList[index].Status = 0; //Live
+                            SurveysInfoList[index].Status = (int)JalbeLiaResources.SurveyInfoStatus.Downloaded; //Live
                             DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.SurveyInfo, SurveysInfoList[index]);
                         }
                         else
@@ -94,9 +93,9 @@ namespace JalbeLia.Data.Model
             //If any db/SurveyInfo remains in the list then update their status to delete
             foreach (var surveyInfo in dbList)
             {
-                if (surveyInfo.Status != -1)
+                if (surveyInfo.Status != (int)JalbeLiaResources.SurveyInfoStatus.OnlyLocal)
                 {
-                    surveyInfo.Status = -1; //Delete survey
+                    surveyInfo.Status = (int)JalbeLiaResources.SurveyInfoStatus.OnlyLocal; //Delete survey
                     DbFunctions.InsertOrUpdate(DbFunctions.DbTypes.SurveyInfo, surveyInfo);
                 }
             }
@@ -110,19 +109,19 @@ namespace JalbeLia.Data.Model
         public static string DeleteCurrentSurvey()
         {
             Publications.ResetPublicationsList();
-            if (SurveysInfoList[IndexResources.SurveyIndex].Status != 1)
+            if (SurveysInfoList[IndexResources.SurveyIndex].Status != (int)JalbeLiaResources.SurveyInfoStatus.NotDownloaded)
             {
                 if (Publications.PublicationsList?.Count > 0) //null or empty
                 {
                     for (int o = 0; o < Publications.PublicationsList.Count; o++)
                     {
-                        if(DbFunctions.GetAll(DbFunctions.DbTypes.Respondent, Publications.PublicationsList[o].Id, true) is List<DbRespondent> pubLst)
+                        if(DbFunctions.GetAll(DbFunctions.DbTypes.Respondent, Publications.PublicationsList[o].Id, true) is List<DbRespondent> respondents)
                         {
-                            if(pubLst?.Count>0)
+                            if(respondents?.Count>0)
                             {
-                                for (int p = 0; p < pubLst.Count; p++)
+                                for (int p = 0; p < respondents.Count; p++)
                                 {
-                                    string delRes = DbFunctions.Delete(DbFunctions.DbTypes.Respondent, pubLst[p]);
+                                    string delRes = DbFunctions.Delete(DbFunctions.DbTypes.Respondent, respondents[p]);
                                     if (!delRes.Equals(DbFunctions.DbResultTypes.DeleteSuccessful.ToString()))
                                     {
                                         return "Delete survey Answer error =  " + delRes;
